@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.IO;
 using Tracker;
-using Matrix2x1;
 using UnityEngine.UI;
 
 public class ModelRepairer : ObjectMatcher

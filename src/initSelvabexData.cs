@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
-using ViZ_Profiler;
 using System.Diagnostics;
 
 /// <summary>

@@ -7,7 +7,6 @@ using SimpleJSON;
 using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics;
-using ViZ_Profiler;
 
 /// <summary>
 /// On key J, lifts 2D pose keypoints to 3D using a depth map and maps them to a 22-joint skeleton.
