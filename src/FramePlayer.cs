@@ -632,6 +632,7 @@ public class FramePlayer : MonoBehaviour
         if (isProjectFolder)
         {
             LoadGender();
+            m_calibFilePath = FindCalibrationFile(m_projectFolder);
         }
     }
 

@@ -19,6 +19,9 @@ public class GeneralCamManager : MonoBehaviour
         int width = 1920;
         int height = 1080;
         GeneralCamManager.cam.projectionMatrix = LoadProjectionMatrix(width, height, fx, fy, cx, cy, GeneralCamManager.cam);
+        camW = width;
+        camH = height;
+        camCenter = cam.transform.position;
 	}
 	
 	// Update is called once per frame

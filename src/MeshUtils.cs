@@ -338,9 +338,9 @@ public class MeshUtils : MonoBehaviour
 
         for (int id = 0; id < fv.Length; id++)
         {
-            bi[id].x = fv[id].x - (alpha * sv[id].x + (1f - alpha) * sv[id].x);
-            bi[id].y = fv[id].y - (alpha * sv[id].y + (1f - alpha) * sv[id].y);
-            bi[id].z = fv[id].z - (alpha * sv[id].z + (1f - alpha) * sv[id].z);
+            bi[id].x = fv[id].x - (alpha * pv[id].x + (1f - alpha) * sv[id].x);
+            bi[id].y = fv[id].y - (alpha * pv[id].y + (1f - alpha) * sv[id].y);
+            bi[id].z = fv[id].z - (alpha * pv[id].z + (1f - alpha) * sv[id].z);
         }
 
         List<int> adjacentNeighbors = new List<int>();
@@ -926,7 +926,7 @@ public class MeshUtils : MonoBehaviour
                 return curr_id;
             }
             curr_id--;
-        } while (curr_id > 0);
+        } while (curr_id >= 0);
         return verts_id.Count - 1;
     }
 

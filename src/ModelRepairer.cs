@@ -9,6 +9,7 @@ using UnityEngine.UI;
 public class ModelRepairer : ObjectMatcher
 {
     public MatlabControler m_matlabControler;
+    public Button Button_Repair;
     private bool isRepair = false;
     private int repairCount;
 
@@ -17,7 +18,7 @@ public class ModelRepairer : ObjectMatcher
     // Start is called before the first frame update
     void Start()
     {
-
+        Button_Repair.onClick.AddListener(Action_begin);
     }
 
     void Update()
@@ -25,6 +26,10 @@ public class ModelRepairer : ObjectMatcher
         if (FramePlayer.isFolderTypeChanged || FramePlayer.isProjectFolder && FramePlayer.isFolderChanged)
         {
             index_cut_folder = FramePlayer.FindIndexCutFolder(FramePlayer.m_currentFolder);
+        }
+        if (FramePlayer.ActionNextFrame)
+        {
+            RepairUpdater();
         }
     }
 

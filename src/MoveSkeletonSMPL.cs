@@ -136,6 +136,12 @@ public class MoveSkeletonSMPL : MonoBehaviour {
     public void RefreshBody(string name)
     {
         string path = filePath.DomeProjectPath + filePath.Ske3dFolder + int.Parse(name) + ".txt";
+        bodyMovement.Clear();
+        foreach (string curLine in File.ReadAllLines(path))
+        {
+            string[] point_i = curLine.Split(' ');
+            bodyMovement.Add(new Vector3(float.Parse(point_i[0]), float.Parse(point_i[1]), float.Parse(point_i[2])));
+        }
 
         AnimateBody();
         ShapeBody();

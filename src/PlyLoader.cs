@@ -156,6 +156,8 @@ public class PlyLoader : MonoBehaviour
         {
             return;
         }
+        // Frames load in name order, whatever order the file system lists them in.
+        Array.Sort(files, StringComparer.Ordinal);
         StartCoroutine(SyncLoading(0, files));
     }
     /// <summary>

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -6,6 +9,7 @@ public class SkeEditor : MonoBehaviour {
 
     public InputField IF_Path;
     public InputField IF_Pattern;
+    public List<List<Vector3>> skeletons = new List<List<Vector3>>();
     // Use this for initialization
     void Start() {
         // Clicking the load button runs LoadSke; the listener is added once, at start.
@@ -17,7 +21,18 @@ public class SkeEditor : MonoBehaviour {
 
     }
 
+    // Reads each file of the folder whose name matches the pattern, in name order, "x y z" a line.
     public void LoadSke() {
-
+        skeletons.Clear();
+        string[] files = Directory.GetFiles(IF_Path.text, IF_Pattern.text);
+        Array.Sort(files);
+        foreach (string file in files) {
+            List<Vector3> ske = new List<Vector3>();
+            foreach (string curLine in File.ReadAllLines(file)) {
+                string[] point_i = curLine.Split(' ');
+                ske.Add(new Vector3(float.Parse(point_i[0]), float.Parse(point_i[1]), float.Parse(point_i[2])));
+            }
+            skeletons.Add(ske);
+        }
     }
 }

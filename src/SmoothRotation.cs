@@ -32,13 +32,8 @@ public class SmoothRotation : MonoBehaviour
     private bool autoFlag = false;
     //旋转标志位
     private bool isRotating = false;
-    /// <summary>
-    /// isRotating starts true while autoFlag stays false. So the first Enter only clears
-    /// isRotating, and the second Enter starts the spin.
-    /// </summary>
     void Start()
     {
-        isRotating = true;
         Vector3 eulerAngles = transform.localEulerAngles;
     }
 

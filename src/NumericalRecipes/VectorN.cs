@@ -57,21 +57,16 @@ namespace NumericalRecipes
       return Mathf.Sqrt(LengthSquare());
     }
 
-    /// <summary>
-    /// Dividing by Dim gives the mean of the squares, not their sum. For [3, 4] that is (9 + 16) /
-    /// 2 = 12.5, and Length is about 3.54. Dim 0 gives NaN.
-    /// </summary>
     public float LengthSquare()
     {
       float result = 0.0f;
       foreach (float x in _data)
         result += x * x;
-      return result / Dim;
+      return result;
     }
 
     /// <summary>
-    /// Dividing by this root-mean-square length leaves a sum of squares equal to Dim. A zero vector
-    /// turns every element into NaN.
+    /// A zero vector turns every element into NaN.
     /// </summary>
     public void Normalize()
     {
