@@ -218,31 +218,17 @@ public class PlyLoaderDll : MonoBehaviour
                         reader.BaseStream.Position += 1;
                         break;
                     case PlyLoader.DataProperty.f0:
-                        index[0] = reader.ReadInt32();
-                        break;
                     case PlyLoader.DataProperty.f1:
-                        index[1] = reader.ReadInt32();
-                        break;
                     case PlyLoader.DataProperty.f2:
-                        index[2] = reader.ReadInt32();
+                        index[p - PlyLoader.DataProperty.f0] = reader.ReadInt32();
                         break;
                     case PlyLoader.DataProperty.t0:
-                        t[0] = reader.ReadSingle();
-                        break;
                     case PlyLoader.DataProperty.t1:
-                        t[1] = reader.ReadSingle();
-                        break;
                     case PlyLoader.DataProperty.t2:
-                        t[2] = reader.ReadSingle();
-                        break;
                     case PlyLoader.DataProperty.t3:
-                        t[3] = reader.ReadSingle();
-                        break;
                     case PlyLoader.DataProperty.t4:
-                        t[4] = reader.ReadSingle();
-                        break;
                     case PlyLoader.DataProperty.t5:
-                        t[5] = reader.ReadSingle();
+                        t[p - PlyLoader.DataProperty.t0] = reader.ReadSingle();
                         break;
                     case PlyLoader.DataProperty.Data32:
                         reader.BaseStream.Position += 4;

@@ -20,24 +20,6 @@ public class RenderEngine : MonoBehaviour
     /// Shared by all instances and created once, as in AxisXYZ.
     /// </summary>
     static Material lineMaterial;
-    static void CreateLineMaterial()
-    {
-        if (!lineMaterial)
-        {
-            // Unity has a built-in shader that is useful for drawing
-            // simple colored things.
-            Shader shader = Shader.Find("Sprites/Default");
-            lineMaterial = new Material(shader);
-            lineMaterial.hideFlags = HideFlags.HideAndDontSave;
-            // Turn on alpha blending
-            lineMaterial.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
-            lineMaterial.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
-            // Turn backface culling off
-            lineMaterial.SetInt("_Cull", (int)UnityEngine.Rendering.CullMode.Off);
-            // Turn off depth writes
-            lineMaterial.SetInt("_ZWrite", 0);
-        }
-    }
 
     /// <summary>
     /// Queues a line from a to b (world coordinates) in colour c for this frame.
@@ -58,7 +40,10 @@ public class RenderEngine : MonoBehaviour
     public void OnRenderObject()
     {
         if (lines.Count == 0) return;
-        CreateLineMaterial();
+        if (!lineMaterial)
+        {
+            lineMaterial = new Material(Shader.Find("Sprites/Default"));
+        }
         lineMaterial.SetPass(0);
 
         GL.PushMatrix();
