@@ -312,18 +312,6 @@ public static class Host
             .ToList();
         if (methods.Count == 0)
         {
-            // A public field or property is read the same way (no arguments).
-            const BindingFlags member = BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
-            var field = type.GetField(methodName, member);
-            var property = field == null ? type.GetProperty(methodName, member) : null;
-            if ((field != null || (property != null && property.CanRead && property.GetIndexParameters().Length == 0)) && args.Count == 0)
-            {
-                object value = null;
-                Invoke(() => value = field != null ? field.GetValue(field.IsStatic ? null : component)
-                    : property.GetValue(property.GetGetMethod().IsStatic ? null : component, null));
-                output.WriteLine(type.Name + "." + methodName + " = " + Format(value));
-                return;
-            }
             throw new HostError(type.Name + " has no public method " + methodName);
         }
 

@@ -172,7 +172,6 @@ public static class SceneBuilder
         body.AddComponent<SkinnedMeshRenderer>().sharedMesh = Box("male_bs_all", new Vector3(0, 0.85f, 0), new Vector3(0.4f, 1.7f, 0.25f));
         body.GetComponent<SkinnedMeshRenderer>().sharedMaterial = Placeholder("male_bs_all");
         var target = new GameObject("target");
-        target.transform.position = new Vector3(1.5f, 0, 0);
         target.AddComponent<MeshFilter>().sharedMesh = Box("target", new Vector3(0, 0.9f, 0), new Vector3(0.45f, 1.8f, 0.3f));
         target.AddComponent<MeshRenderer>().sharedMaterial = Placeholder("target");
         new GameObject("Hips").transform.position = new Vector3(0, 0.95f, 0);
