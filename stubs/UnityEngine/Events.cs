@@ -10,9 +10,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { if (call != null) listeners.Add(call); }
-        // Removes every listener equal to call (same method and target).
-        public void RemoveListener(UnityAction call) { listeners.RemoveAll(l => l.Equals(call)); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         // Invokes a snapshot, so listeners added or removed during the call take effect next time.
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
     }
@@ -22,7 +19,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { if (call != null) listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { listeners.RemoveAll(l => l.Equals(call)); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (var l in listeners.ToArray()) l(arg0); }
     }
 }

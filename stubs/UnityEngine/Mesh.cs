@@ -17,8 +17,6 @@ namespace UnityEngine
         public Vector3 center, size;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
         public Vector3 extents { get { return size * 0.5f; } }
-        public Vector3 min { get { return center - extents; } }
-        public Vector3 max { get { return center + extents; } }
         public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
     }
 
@@ -39,8 +37,6 @@ namespace UnityEngine
 
         public void SetVertices(List<Vector3> inVertices) { m_vertices = inVertices.ToArray(); }
         public void SetTriangles(int[] inTriangles, int submesh) { m_triangles = (int[])inTriangles.Clone(); }
-        public void SetTriangles(List<int> inTriangles, int submesh) { m_triangles = inTriangles.ToArray(); }
-        public void SetUVs(int channel, List<Vector2> inUvs) { m_uv = inUvs.ToArray(); }
 
         public void Clear()
         {

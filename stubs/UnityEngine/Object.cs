@@ -40,20 +40,13 @@ namespace UnityEngine
             if (!(copy is GameObject)) copy.name = original.name + "(Clone)";
             return copy;
         }
-        public static Object Instantiate(Object original) { return Instantiate<Object>(original); }
 
         /// <summary>Takes effect at the end of the frame.</summary>
         public static void Destroy(Object obj)
         {
             if (obj) SceneLoop.pendingDestroy.Add(obj);
         }
-        public static void DestroyImmediate(Object obj) { if (obj) obj.DestroyNow(); }
         internal virtual void DestroyNow() { m_destroyed = true; }
-        public static void DontDestroyOnLoad(Object obj) { }
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            return SceneLoop.behaviours.OfType<T>().FirstOrDefault(c => c);
-        }
     }
 
     public class GameObject : Object
@@ -72,7 +65,6 @@ namespace UnityEngine
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
-        public GameObject gameObject { get { return this; } }
         public bool activeSelf { get { return m_active; } }
         public bool activeInHierarchy
         {
@@ -184,14 +176,10 @@ namespace UnityEngine
         internal GameObject m_gameObject;
         public GameObject gameObject { get { return m_gameObject; } }
         public Transform transform { get { return m_gameObject.transform; } }
-        public string tag { get { return m_gameObject.tag; } }
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
-        public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
-        public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
 
         internal virtual Component CloneFor(GameObject owner)
         {
@@ -211,7 +199,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled = true;
-        public bool isActiveAndEnabled { get { return enabled && gameObject.activeInHierarchy; } }
     }
 
     public class YieldInstruction { }
@@ -238,10 +225,6 @@ namespace UnityEngine
             SceneLoop.Step(co);
             if (!co.done) SceneLoop.coroutines.Add(co);
             return co;
-        }
-        public void StopAllCoroutines()
-        {
-            foreach (var co in SceneLoop.coroutines) if (co.owner == this) co.done = true;
         }
 
         internal override Component CloneFor(GameObject owner)

@@ -75,7 +75,6 @@ namespace UnityEngine
         {
             if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = color;
         }
-        public Color[] GetPixels() { return (Color[])pixels.Clone(); }
         public void SetPixels(Color[] colors) { pixels = (Color[])colors.Clone(); }
         public void Apply() { }
 
@@ -142,8 +141,6 @@ namespace UnityEngine
         public RenderTexture targetTexture;
         public DepthTextureMode depthTextureMode;
 
-        public static Camera main { get { return FindObjectOfType<Camera>(); } }
-
         public Rect pixelRect
         {
             get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); }
@@ -156,7 +153,6 @@ namespace UnityEngine
             get { return m_projection ?? Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane); }
             set { m_projection = value; }
         }
-        public void ResetProjectionMatrix() { m_projection = null; }
 
         /// <summary>Camera space looks down -z, as in Unity.</summary>
         public Matrix4x4 worldToCameraMatrix
@@ -206,8 +202,6 @@ namespace UnityEngine
     public static class GL
     {
         public const int LINES = 1;
-        public const int TRIANGLES = 4;
-        public const int QUADS = 7;
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void MultMatrix(Matrix4x4 m) { }
@@ -222,7 +216,6 @@ namespace UnityEngine
     {
         public static Color color;
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawLine(Vector3 from, Vector3 to) { }
     }
 
     public static class Graphics

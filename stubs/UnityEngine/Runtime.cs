@@ -21,9 +21,7 @@ namespace UnityEngine
         static float mouseX, mouseY, wheel;
 
         public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
-        public static bool GetKey(KeyCode key) { return keys.Contains(key); }
         public static bool GetMouseButton(int button) { return button >= 0 && button < 3 && buttons[button]; }
-        public static bool GetMouseButtonDown(int button) { return GetMouseButton(button); }
         public static float GetAxis(string axisName)
         {
             switch (axisName)
@@ -51,8 +49,6 @@ namespace UnityEngine
     {
         public static float deltaTime { get { return 0.02f; } }
         public static float fixedDeltaTime { get { return 0.02f; } }
-        public static float time { get { return SceneManagement.SceneLoop.frameCount * deltaTime; } }
-        public static int frameCount { get { return SceneManagement.SceneLoop.frameCount; } }
     }
 
     public static class Screen
@@ -65,7 +61,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
         public static void LogException(Exception e) { Console.WriteLine(e.GetType().Name + ": " + e.Message + Environment.NewLine + e.StackTrace); }
     }
@@ -78,8 +73,6 @@ namespace UnityEngine
 
     public class UnityException : Exception
     {
-        public UnityException() { }
-        public UnityException(string message) : base(message) { }
     }
 
     public class HideInInspector : Attribute { }

@@ -58,17 +58,14 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         public SliderEvent onValueChanged = new SliderEvent();
         float min_ = 0f, max_ = 1f, value_;
-        bool whole_;
-        // Changing the range or wholeNumbers re-applies the current value (notifying if it moves).
+        // Changing the range re-applies the current value (notifying if it moves).
         public float minValue { get { return min_; } set { min_ = value; Set(value_); } }
         public float maxValue { get { return max_; } set { max_ = value; Set(value_); } }
-        public bool wholeNumbers { get { return whole_; } set { whole_ = value; Set(value_); } }
         public float value { get { return value_; } set { Set(value); } }
         void Set(float v)
         {
             float lo = Math.Min(min_, max_), hi = Math.Max(min_, max_);
             v = Math.Max(lo, Math.Min(hi, v));
-            if (whole_) v = (float)Math.Round(v);
             if (v == value_) return;
             value_ = v;
             onValueChanged.Invoke(v);
@@ -100,7 +97,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
         }
         public class DropdownEvent : UnityEvent<int> { }
