@@ -11,11 +11,6 @@ public class KinectCameraTests
 
     static int Idx(int x, int y) { return y * W + x; }
 
-    static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-    {
-        Assert.True((expected - actual).magnitude < tolerance, "expected " + expected.ToString("F4") + ", got " + actual.ToString("F4"));
-    }
-
     /// <summary>
     /// A Kinect frame: depth 2 m, none (0) in the 10x10 top-left corner, a 10x10 user at 1.5 m
     /// (x 200-209, y 100-109, body index 0); joints 0-23 on the user, joint 24 at (300, 300).
@@ -60,7 +55,7 @@ public class KinectCameraTests
         {
             float depth = j == 24 ? 2.0f : 1.5f;
             var p = JointPixel(j);
-            Near(DepthMapCamManager.Proj2WorldWithZ(new Vector3(p.x, p.y, depth)), KinectJointViewer.joints[j]);
+            TestScene.Near(DepthMapCamManager.Proj2WorldWithZ(new Vector3(p.x, p.y, depth)), KinectJointViewer.joints[j], 1e-3f);
             Assert.Equal(depth, KinectJointViewer.joints[j].z, 3);
         }
         Assert.NotEqual(KinectJointViewer.joints[0].x, KinectJointViewer.joints[1].x);
@@ -116,7 +111,7 @@ public class KinectCameraTests
             512f / Screen.width, 424f / Screen.height), cam.rect);
         Assert.Equal(512 * 424, DepthMapCamManager.CreateCamRaysForDepthMap().Length);
         // The centre pixel lies on the axis; z is the given depth (camCenter.z is 0).
-        Near(new Vector3(0, 0, 2), DepthMapCamManager.Proj2WorldWithZ(new Vector3(256, 212, 2)));
+        TestScene.Near(new Vector3(0, 0, 2), DepthMapCamManager.Proj2WorldWithZ(new Vector3(256, 212, 2)), 1e-3f);
         var corner = DepthMapCamManager.Proj2WorldWithZ(new Vector3(0, 0, 3));
         Assert.True(corner.x < 0 && corner.y < 0);
         Assert.Equal(3f, corner.z, 4);
@@ -151,8 +146,8 @@ public class KinectCameraTests
         // principal point lies on the axis; fx pixels to the right is 45 degrees off it.
         Rect r = GeneralCamManager.cam.pixelRect;
         System.Func<float, float, Vector3> pixel = (x, y) => new Vector3(x * r.width / 1920, (1080 - y) * r.height / 1080, 2);
-        Near(new Vector3(0, 0, 2), GeneralCamManager.Proj2WorldWithZ(pixel(cx, cy)), 0.01f);
-        Near(new Vector3(2, 0, 2), GeneralCamManager.Proj2WorldWithZ(pixel(cx + fx, cy)), 0.01f);
+        TestScene.Near(new Vector3(0, 0, 2), GeneralCamManager.Proj2WorldWithZ(pixel(cx, cy)), 0.01f);
+        TestScene.Near(new Vector3(2, 0, 2), GeneralCamManager.Proj2WorldWithZ(pixel(cx + fx, cy)), 0.01f);
     }
 
     [Fact]
@@ -183,7 +178,7 @@ public class KinectCameraTests
         var all = TestScene.Get<SkinnedMeshRenderer>("male_bs_all").sharedMesh.vertices
             .Concat(target.GetComponent<MeshFilter>().sharedMesh.vertices.Select(target.transform.TransformPoint)).ToList();
         var mean = new Vector3(all.Average(p => p.x), all.Average(p => p.y), all.Average(p => p.z));
-        Near(new Vector3(0, 0, 2) - mean, anchor.position);
+        TestScene.Near(new Vector3(0, 0, 2) - mean, anchor.position, 1e-3f);
         Assert.Equal(180f, anchor.eulerAngles.y, 2);
 
         TestScene.Run("call DepthNormalCamera DepthNormalRender DestoryDepthRender");

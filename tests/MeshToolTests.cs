@@ -10,11 +10,6 @@ using Xunit;
 /// <summary>Jobs 26-31: the MATLAB and MeshLab controllers, MeshUtils, RANSAC lines, VectorN, PriorityQueue.</summary>
 public class MeshToolTests
 {
-    static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f)
-    {
-        Assert.True((expected - actual).magnitude < tolerance, "expected " + expected.ToString("F4") + ", got " + actual.ToString("F4"));
-    }
-
     // ------------------------------------------------------------------ outside tools
 
     [Fact]
@@ -77,11 +72,11 @@ public class MeshToolTests
         var world = local.Select(target.transform.TransformPoint).ToArray();
 
         var global = MeshUtils.GetGlobalMesh(target);
-        for (int i = 0; i < world.Length; i++) Near(world[i], global.vertices[i]);
+        for (int i = 0; i < world.Length; i++) TestScene.Near(world[i], global.vertices[i]);
         Assert.Equal(local, target.GetComponent<MeshFilter>().sharedMesh.vertices);   // the object's own mesh is kept
 
         MeshUtils.ConfirmMesh(target);
-        for (int i = 0; i < world.Length; i++) Near(world[i], target.GetComponent<MeshFilter>().sharedMesh.vertices[i]);
+        for (int i = 0; i < world.Length; i++) TestScene.Near(world[i], target.GetComponent<MeshFilter>().sharedMesh.vertices[i]);
         Assert.Equal(Vector3.zero, target.transform.position);
         Assert.Equal(Vector3.one, target.transform.localScale);
         Assert.Equal(0f, Quaternion.Angle(Quaternion.identity, target.transform.rotation), 3);
@@ -156,8 +151,8 @@ public class MeshToolTests
 
         // The centre (both copies) moves to the mean of the whole ring.
         var smooth = MeshUtils.laplacianFilter(lifted.vertices, lifted.triangles, dup, adjacent);
-        Near(Vector3.zero, smooth[0]);
-        Near(Vector3.zero, smooth[7]);
+        TestScene.Near(Vector3.zero, smooth[0]);
+        TestScene.Near(Vector3.zero, smooth[7]);
 
         // HC: alpha weighs the original points against the current ones.
         Func<Vector3[], float, Vector3[]> hc = (orig, alpha) => MeshUtils.hcFilter(lifted.vertices, orig, lifted.triangles, alpha, 0.5f, dup, adjacent);
@@ -200,8 +195,8 @@ public class MeshToolTests
         var curr = ring.ToList();
         curr[2] *= 1.5f;
         MeshUtils.SmoothStroke_Curvature(Enumerable.Range(0, 6).ToList(), ref orig, ref curr, NoDuplicates(6));
-        Near(ring[2], curr[2]);
-        Near(ring[4], curr[4]);
+        TestScene.Near(ring[2], curr[2]);
+        TestScene.Near(ring[4], curr[4]);
 
         // Bilateral: an open stroke keeps its ends and lowers its bump; under 5 points it is left as is.
         var stroke = Enumerable.Range(0, 7).Select(x => new Vector3(x, x == 3 ? 1 : 0, 0)).ToList();

@@ -11,11 +11,6 @@ using Xunit;
 /// <summary>Jobs 19, 20 and 23: refine joints, prepare data, align body and head; refineJoints' rules.</summary>
 public class SkeletonDataTests
 {
-    static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f)
-    {
-        Assert.True((expected - actual).magnitude < tolerance, "expected " + expected.ToString("F4") + ", got " + actual.ToString("F4"));
-    }
-
     [Fact]
     public void RefineJoints_KeyJ_LiftsOpenPoseJointsWithTheViDepthMap_To22Joints()
     {
@@ -46,7 +41,7 @@ public class SkeletonDataTests
         Assert.Equal(22, joints.Count);
         Assert.All(joints, j => Assert.Equal(3, j.Length));
         // Joint 17 is keypoint 0 with x and y swapped, at the body's depth.
-        Near(new Vector3(210, 200, 1), new Vector3(joints[17][0], joints[17][1], joints[17][2]));
+        TestScene.Near(new Vector3(210, 200, 1), new Vector3(joints[17][0], joints[17][1], joints[17][2]), 1e-3f);
         Assert.All(joints, j => Assert.InRange(j[2], 0.8f, 1.05f));
     }
 
@@ -87,7 +82,7 @@ public class SkeletonDataTests
         Assert.NotEqual(before, body.position);
         Vector3 bodyHead = body.TransformPoint(Top(TestScene.Get<SkinnedMeshRenderer>("male_bs_all").sharedMesh.vertices));
         Vector3 targetHead = target.TransformPoint(Top(TestScene.Get<MeshFilter>("target").sharedMesh.vertices));
-        Near(targetHead, bodyHead);
+        TestScene.Near(targetHead, bodyHead, 1e-3f);
     }
 
     [Fact]
@@ -98,19 +93,19 @@ public class SkeletonDataTests
         var scale = Vector3.one;
         var m = Matrix4x4.TRS(position, rotation, scale);
         var scaled = Matrix4x4.TRS(position, rotation, new Vector3(2, 3, 4));
-        Near(new Vector3(2, 3, 4), alignBodyAndHead.ExtractScaleFromMatrix(ref scaled));
+        TestScene.Near(new Vector3(2, 3, 4), alignBodyAndHead.ExtractScaleFromMatrix(ref scaled), 1e-3f);
 
         Vector3 p, s;
         Quaternion r;
         alignBodyAndHead.DecomposeMatrix(ref m, out p, out r, out s);
-        Near(position, p);
-        Near(scale, s);
+        TestScene.Near(position, p, 1e-3f);
+        TestScene.Near(scale, s, 1e-3f);
         Assert.True(Quaternion.Angle(rotation, r.normalized) < 0.1f, "rotation " + r.normalized.eulerAngles);
 
         var go = new GameObject("matrix");
         alignBodyAndHead.SetTransformFromMatrix(go.transform, ref m);
-        Near(position, go.transform.localPosition);
-        Near(scale, go.transform.localScale);
+        TestScene.Near(position, go.transform.localPosition, 1e-3f);
+        TestScene.Near(scale, go.transform.localScale, 1e-3f);
 
         // Move: the matrix on top of the current pose (here a rotation and a shift of a unit pose at (1, 0, 0)).
         go.transform.localPosition = new Vector3(1, 0, 0);
@@ -118,7 +113,7 @@ public class SkeletonDataTests
         go.transform.localScale = Vector3.one;
         var move = Matrix4x4.TRS(new Vector3(0, 2, 0), Quaternion.Euler(0, 90, 0), Vector3.one);
         alignBodyAndHead.MoveTransformFromMatrix(go.transform, ref move);
-        Near(new Vector3(0, 2, -1), go.transform.localPosition);
+        TestScene.Near(new Vector3(0, 2, -1), go.transform.localPosition, 1e-3f);
         Assert.True(Quaternion.Angle(Quaternion.Euler(0, 90, 0), go.transform.localRotation) < 0.1f);
     }
 
@@ -138,8 +133,8 @@ public class SkeletonDataTests
         // Left bone 13-14 of 2 and right bone 19-20 of 4 both become 2*2*4/(2+4).
         var s = Skeleton(J(13, 0, 0, 0), J(14, 2, 0, 0), J(19, 0, 1, 0), J(20, 4, 1, 0));
         refineJoints.refineLength(ref s);
-        Near(new Vector3(16f / 6, 0, 0), s[14]);
-        Near(new Vector3(16f / 6, 1, 0), s[20]);
+        TestScene.Near(new Vector3(16f / 6, 0, 0), s[14], 1e-3f);
+        TestScene.Near(new Vector3(16f / 6, 1, 0), s[20], 1e-3f);
 
         // Bone lengths relative to the upper body (joint 0 to 16, here 1): measured 1 is clamped
         // to 0.69, 0.2 raised to 0.40, 0.75 blended to 0.8*0.75+0.2*0.9; bone 14-15 takes its
@@ -149,10 +144,10 @@ public class SkeletonDataTests
             J(19, -1, 0, 0), J(20, -1.2f, 0, 0),
             J(5, 0.5f, -1, 0), J(6, 0.5f, -1.75f, 0));
         s = refineJoints.refineScale(s);
-        Near(new Vector3(1.69f, 0, 0), s[14]);
-        Near(new Vector3(2.04f, 0, 0), s[15]);
-        Near(new Vector3(-1.4f, 0, 0), s[20]);
-        Near(new Vector3(0.5f, -1.78f, 0), s[6]);
+        TestScene.Near(new Vector3(1.69f, 0, 0), s[14], 1e-3f);
+        TestScene.Near(new Vector3(2.04f, 0, 0), s[15], 1e-3f);
+        TestScene.Near(new Vector3(-1.4f, 0, 0), s[20], 1e-3f);
+        TestScene.Near(new Vector3(0.5f, -1.78f, 0), s[6], 1e-3f);
 
         // findRangeOfZ: 0.4-wide bins from the smallest z; the bin that rises most over the one
         // before wins, bin 0 competing with its own count.

@@ -8,11 +8,6 @@ using Xunit;
 /// <summary>The hand and SMPL body that follow the frames, the skeleton editor and the repair job.</summary>
 public class SkeletonTests
 {
-    static void AssertNear(Vector3 expected, Vector3 actual)
-    {
-        Assert.True(Vector3.Distance(expected, actual) < 1e-4f, expected + " != " + actual);
-    }
-
     [Fact]
     public void Hand_BeginMoveLoadsTheGlobalRTAndRefeshHandFitsTheFrame()
     {
@@ -35,8 +30,8 @@ public class SkeletonTests
 
         // Points come back through the inverse RT (x - 1), then x is mirrored.
         var root = TestScene.Find("Hand").transform.Find("root");
-        AssertNear(new Vector3(0.04f, 0.03f, 0.3f), root.Find("thumb1").position);
-        AssertNear(new Vector3(0.02f, 0.06f, 0.305f), root.Find("index1/index2").position);
+        TestScene.Near(new Vector3(0.04f, 0.03f, 0.3f), root.Find("thumb1").position);
+        TestScene.Near(new Vector3(0.02f, 0.06f, 0.305f), root.Find("index1/index2").position);
     }
 
     [Fact]
@@ -81,9 +76,9 @@ public class SkeletonTests
         TestScene.Run("choose Canvas/Function_Data/Dropdown_CurFolder 1", "type Canvas/Function_Data/IF_LoadFolder " + dir,
             "frames 1", "click Canvas/Function_Data/Button_Load", "frames 3", "key D");
         Assert.Equal("0001", FramePlayer.curFrameName);
-        AssertNear(pose[0], joints[0].transform.position);
-        AssertNear(pose[17], joints[17].transform.position);
-        AssertNear(pose[21], joints[21].transform.position);
+        TestScene.Near(pose[0], joints[0].transform.position);
+        TestScene.Near(pose[17], joints[17].transform.position);
+        TestScene.Near(pose[21], joints[21].transform.position);
     }
 
     [Fact]

@@ -35,6 +35,11 @@ public static class TestScene
         return path;
     }
 
+    public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f)
+    {
+        Assert.True((expected - actual).magnitude < tolerance, "expected " + expected.ToString("F4") + ", got " + actual.ToString("F4"));
+    }
+
     public static GameObject Find(string name) { return All().First(g => g.name == name); }
     public static T Get<T>(string name) { return Find(name).GetComponent<T>(); }
 
