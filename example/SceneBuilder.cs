@@ -92,7 +92,7 @@ public static class SceneBuilder
 
     static void BuildObjects()
     {
-        // ---- cameras and light (the main camera first: Camera.main is the first camera)
+        // ---- cameras and light
         var mainCamera = new GameObject("Main Camera");
         mainCamera.transform.position = new Vector3(0, 1, -5);
         mainCamera.AddComponent<Camera>();
