@@ -312,13 +312,12 @@ public static class SceneBuilder
         return go;
     }
 
-    /// <summary>An inactive template with MeshFilter and MeshRenderer (DepthNormalRender copies it).</summary>
+    /// <summary>A template with MeshFilter and MeshRenderer (DepthNormalRender copies it).</summary>
     static GameObject Template(string name)
     {
         var go = new GameObject(name);
         go.AddComponent<MeshFilter>();
         go.AddComponent<MeshRenderer>().sharedMaterial = Placeholder(name);
-        go.SetActive(false);
         return go;
     }
 

@@ -259,6 +259,8 @@ public class FramePlayer : MonoBehaviour
             isFolderTypeChanged = true;
             isProjectFolder = true;
             m_loadingType = LoadingType.NoTexturPLY;
+            m_projectFolder = m_currentFolder;
+            filePath.DomeProjectPath = m_projectFolder;
         }
         else if (m_folderType == FolderType.ModelFolder)
         {
@@ -600,6 +602,8 @@ public class FramePlayer : MonoBehaviour
         {
             GameObject.Destroy(child.gameObject);
         }
+        this.transform.DetachChildren();
+        curFrameId = -1;
     }
     public void LoadData()
     {

@@ -419,6 +419,7 @@ public class MoveSkeletonPerFrame : MonoBehaviour
         }
 
         FileSystemInfo[] files = dir.GetFileSystemInfos();
+        Array.Sort(files, (a, b) => string.CompareOrdinal(a.Name, b.Name));
         for (int i = 0; i < files.Length; ++i)
         {
             FileInfo file = files[i] as FileInfo;

@@ -74,12 +74,7 @@ public class PlyLoaderDll : MonoBehaviour
         filter.sharedMesh = mesh;
 
         var renderer = obj.AddComponent<MeshRenderer>();
-        var material = PlyLoader.GetDefaultMaterial();
-        if (material == null)
-        {
-            material = new Material(Shader.Find("Standard"));
-        }
-        renderer.sharedMaterial = material;
+        renderer.sharedMaterial = PlyLoader.GetDefaultMaterial();
 
         var texture = LoadTexture(path, textureFile);
         if (texture != null)

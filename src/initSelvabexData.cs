@@ -62,7 +62,7 @@ public class initSelvabexData : MonoBehaviour
             filePath.prefix,
             filePath.prefix,//jsons
             filePath.prefix,
-            "oprender\\"
+            "oprender/"
             );         
         // Relative paths used by the process resolve against the OpenPose folder.
         exe_pose.StartInfo.WorkingDirectory = filePath.openPose;

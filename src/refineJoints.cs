@@ -41,6 +41,8 @@ public class refineJoints : MonoBehaviour
             vs = new List<Vector3>();
             vs2 = new List<Vector3>();
             zSet = new List<float>();
+            minZ = 0;
+            maxZ = 4.0f;
             joints = new Vector3[18];
             standardJoints = new Vector3[22];
             print(filePath.depthPath);

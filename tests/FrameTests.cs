@@ -50,20 +50,32 @@ public class FrameTests
         // x is mirrored: the pyramid's centre (0.5, 0.5, 0.2) is seen at x -0.5.
         Assert.Equal(new Vector3(-0.5f, 0.5f, 0.2f), TestScene.Get<ModelViewer>("Main Camera").center);
         Assert.Equal("0", TestScene.Get<InputField>("IF_FrameIndex").text);
+
+        // A second folder replaces the frames: its frame 0 shows and the camera centres on it.
+        string second = TestScene.TempDir();
+        TestScene.WritePly(Path.Combine(second, "0005.ply"), 4);
+        TestScene.Run("type " + Folder + " " + second, "click " + Load, "frames 3");
+        Assert.Equal(new[] { "0005" }, Names(player));
+        Assert.True(player.GetChild(0).gameObject.activeSelf);
+        Assert.Equal(new Vector3(-4.5f, 0.5f, 0.2f), TestScene.Get<ModelViewer>("Main Camera").center);
     }
 
     [Fact]
-    public void LoadPlySequence_NoPlyDoesNothingAndABadFileGivesAModelWithNoMesh()
+    public void LoadPlySequence_NoPlyDoesNothingAndABadFileGivesAFrameWithNoVertices()
     {
         string empty = TestScene.TempDir();
         Assert.Equal(0, LoadSequence(empty).childCount);
         Assert.True(TestScene.Get<Button>("Button_Play").interactable);
 
         string dir = TestScene.TempDir();
-        File.WriteAllText(Path.Combine(dir, "0000.ply"), "ply\nformat ascii 1.0\nend_header\n");
+        File.WriteAllText(Path.Combine(dir, "0.ply"), "ply\nformat ascii 1.0\nend_header\n");
+        TestScene.WritePly(Path.Combine(dir, "1.ply"));
         var player = LoadSequence(dir);
-        Assert.Equal(1, player.childCount);
-        Assert.Null(player.GetChild(0).GetComponent<MeshFilter>().sharedMesh);
+        Assert.Equal(new[] { "0", "1" }, Names(player));
+        Assert.True(player.GetChild(0).gameObject.activeSelf);
+        Assert.Equal(0, player.GetChild(0).GetComponent<MeshFilter>().sharedMesh.vertexCount);
+        TestScene.Run("click Canvas/PlayGroup/Button_NextFrame");
+        Assert.True(player.GetChild(1).gameObject.activeSelf);
     }
 
     [Fact]
@@ -132,6 +144,13 @@ public class FrameTests
 
         Assert.Equal(new[] { "0000" }, Names(player));
         Assert.Equal(dir, FramePlayer.m_projectFolder);
+        Assert.EndsWith("Calib_1.xml", FramePlayer.m_calibFilePath);
+
+        // The folder typed before "project" is chosen is the project too.
+        TestScene.Build();
+        TestScene.Run("frames 1", "type " + Folder + " " + dir, "choose Canvas/Function_Data/Dropdown_CurFolder 1", "frames 1", "click " + Load, "frames 4");
+        Assert.Equal(new[] { "0000" }, Names(TestScene.Find("Player").transform));
+        Assert.Equal(dir, filePath.DomeProjectPath);
         Assert.EndsWith("Calib_1.xml", FramePlayer.m_calibFilePath);
     }
 

@@ -46,17 +46,17 @@ public class KinectCameraTests
     static Vector2 JointPixel(int j) { return j == 24 ? new Vector2(300, 300) : new Vector2(200 + j % 10, 100 + j / 3); }
 
     [Fact]
-    public void KinectJoints_AreTheJointPixelsAndDepthsThroughTheDepthCamera()
+    public void KinectJoints_LandOnTheDepthMeshVertexOfTheirPixel()
     {
         BuildWithKinectFrame(TestScene.TempDir());
 
         Assert.True(KinectJointViewer.isUser);
+        var vertices = TestScene.Get<MeshFilter>("KinectDepthMesh").sharedMesh.vertices;
         for (int j = 0; j < 25; j++)
         {
-            float depth = j == 24 ? 2.0f : 1.5f;
             var p = JointPixel(j);
-            TestScene.Near(DepthMapCamManager.Proj2WorldWithZ(new Vector3(p.x, p.y, depth)), KinectJointViewer.joints[j], 1e-3f);
-            Assert.Equal(depth, KinectJointViewer.joints[j].z, 3);
+            TestScene.Near(vertices[Idx((int)p.x, (int)p.y)], KinectJointViewer.joints[j], 1e-3f);
+            Assert.Equal(j == 24 ? 2.0f : 1.5f, KinectJointViewer.joints[j].z, 3);
         }
         Assert.NotEqual(KinectJointViewer.joints[0].x, KinectJointViewer.joints[1].x);
     }

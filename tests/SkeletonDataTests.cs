@@ -16,26 +16,30 @@ public class SkeletonDataTests
     {
         string dir = TestScene.TempDir();
         // Vi depth: line c is image column c (480), its 640 values the rows; a plane at 1.5 m
-        // with the body at 1 m (columns 150-329, rows 150-489).
-        var depth = new StringBuilder();
-        for (int c = 0; c < 480; c++)
+        // with the body at the given depth (columns 150-329, rows 150-489).
+        Action<string> writeDepth = body =>
         {
-            for (int r = 0; r < 640; r++) depth.Append(c >= 150 && c < 330 && r >= 150 && r < 490 ? "1 " : "1.5 ");
-            depth.Append('\n');
-        }
-        File.WriteAllText(Path.Combine(dir, "depth.txt"), depth.ToString());
+            var depth = new StringBuilder();
+            for (int c = 0; c < 480; c++)
+            {
+                for (int r = 0; r < 640; r++) depth.Append(c >= 150 && c < 330 && r >= 150 && r < 490 ? body + " " : "1.5 ");
+                depth.Append('\n');
+            }
+            File.WriteAllText(Path.Combine(dir, "depth.txt"), depth.ToString());
+        };
+        writeDepth("1");
         // OpenPose: 18 (column, row, confidence) triples on the body.
         var keypoints = Enumerable.Range(0, 18).SelectMany(k => new[] { 200 + 5 * k, 210 + 12 * k, 0.9f });
         File.WriteAllText(Path.Combine(dir, "keypoints.json"), "{\"people\":[{\"pose_keypoints_2d\":[" +
             string.Join(",", keypoints.Select(v => v.ToString(CultureInfo.InvariantCulture))) + "]}]}");
         string output = Path.Combine(dir, "joints.txt");
 
+        // filePath sets these from its prefix each frame: each capture sets them again.
+        string[] capture = { "set filePath.rawJointsPath " + Path.Combine(dir, "keypoints.json"),
+            "set filePath.depthPath " + Path.Combine(dir, "depth.txt"), "set filePath.jointsPath " + output, "key J" };
         TestScene.Build();
-        TestScene.Run("frames 1",
-            "set filePath.rawJointsPath " + Path.Combine(dir, "keypoints.json"),
-            "set filePath.depthPath " + Path.Combine(dir, "depth.txt"),
-            "set filePath.jointsPath " + output,
-            "key J");
+        TestScene.Run("frames 1");
+        TestScene.Run(capture);
 
         var joints = File.ReadAllLines(output).Select(l => l.Split(' ').Select(w => float.Parse(w, CultureInfo.CurrentCulture)).ToArray()).ToList();
         Assert.Equal(22, joints.Count);
@@ -43,6 +47,12 @@ public class SkeletonDataTests
         // Joint 17 is keypoint 0 with x and y swapped, at the body's depth.
         TestScene.Near(new Vector3(210, 200, 1), new Vector3(joints[17][0], joints[17][1], joints[17][2]), 1e-3f);
         Assert.All(joints, j => Assert.InRange(j[2], 0.8f, 1.05f));
+
+        // A second capture, the body now at 2.5 m, finds its own depth range.
+        File.Delete(output);
+        writeDepth("2.5");
+        TestScene.Run(capture);
+        Assert.All(File.ReadAllLines(output), l => Assert.InRange(float.Parse(l.Split(' ')[2], CultureInfo.CurrentCulture), 2.3f, 2.55f));
     }
 
     [Fact]
@@ -61,7 +71,7 @@ public class SkeletonDataTests
         int convert = lines.FindIndex(l => l.StartsWith("SelvabexConvert.py in " + dir + ": " + prefix + " " + prefix + " "));
         int pose = lines.FindIndex(l => l.StartsWith("OpenPoseDemo.exe in " + TestScene.Repo + "/stubs/openpose: --image_dir " + prefix));
         Assert.True(convert >= 0 && pose > convert, output);
-        Assert.Contains("--write_json " + prefix + " --write_images " + prefix + "oprender", lines[pose]);
+        Assert.EndsWith("--write_json " + prefix + " --write_images " + prefix + "oprender/ --display 0", lines[pose]);
     }
 
     /// <summary>The first vertex with the largest y, as alignBodyAndHead takes the head.</summary>

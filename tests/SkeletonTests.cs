@@ -38,7 +38,7 @@ public class SkeletonTests
     public void Hand_LoadKeypointsReadsEachFileOfASequence()
     {
         string dir = TestScene.TempDir();
-        TestScene.WritePoints(Path.Combine(dir, "0.txt"), new[] { Vector3.one, Vector3.up });
+        foreach (int i in new[] { 3, 0, 5, 1, 4, 2 }) TestScene.WritePoints(Path.Combine(dir, i + ".txt"), new[] { Vector3.one * i, Vector3.up });
         File.WriteAllText(Path.Combine(dir, "0.txt.meta"), "skipped");
         var frames = new List<string> { "7" };
         frames.AddRange(Enumerable.Range(0, MoveSkeletonPerFrame.keypoint_count).Select(i => i + " 2 0.5"));
@@ -48,7 +48,7 @@ public class SkeletonTests
         TestScene.Build();
         var mover = TestScene.Get<MoveSkeletonPerFrame>("Hand");
         var sequence = mover.LoadKeypoints(dir);
-        Assert.Equal(new[] { Vector3.one, Vector3.up }, sequence.Single());
+        Assert.Equal(Enumerable.Range(0, 6).Select(i => new[] { Vector3.one * i, Vector3.up }), sequence.Select(f => f.ToArray()));
         var detections = mover.LoadKeypoints2d(dir2d).Single();
         Assert.Equal(2, detections.Count);
         Assert.Equal(7, detections[1].cam_id);

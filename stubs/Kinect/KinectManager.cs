@@ -306,7 +306,7 @@ public class KinectManager : MonoBehaviour
         return sensorData.depthImage[y * DepthWidth + x] / 1000f;
     }
 
-    /// <summary>(rect.x + px/512*rect.width, rect.y + py/424*rect.height, depth m); zero when unknown.</summary>
+    /// <summary>The joint's pixel flipped as the depth camera's rays are: (rect.x + (511-px)/512*rect.width, rect.y + (423-py)/424*rect.height, depth m); zero when unknown.</summary>
     public Vector3 GetJointPosDepthOverlay(long userId, int joint, Camera camera, Rect imageRect)
     {
         Vector2? p = JointPixel(userId, joint);
@@ -315,8 +315,8 @@ public class KinectManager : MonoBehaviour
             return Vector3.zero;
         }
         Vector2 px = p.Value;
-        return new Vector3(imageRect.x + px.x / DepthWidth * imageRect.width,
-                           imageRect.y + px.y / DepthHeight * imageRect.height,
+        return new Vector3(imageRect.x + (DepthWidth - 1 - px.x) / DepthWidth * imageRect.width,
+                           imageRect.y + (DepthHeight - 1 - px.y) / DepthHeight * imageRect.height,
                            DepthAt(px));
     }
 

@@ -79,9 +79,9 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        /// <summary>mesh and sharedMesh are one mesh.</summary>
+        /// <summary>mesh and sharedMesh are one mesh; mesh makes an empty one when none is set, as Unity does.</summary>
         public Mesh sharedMesh;
-        public Mesh mesh { get { return sharedMesh; } set { sharedMesh = value; } }
+        public Mesh mesh { get { return sharedMesh ?? (sharedMesh = new Mesh()); } set { sharedMesh = value; } }
     }
 
     public class MeshCollider : Component

@@ -39,6 +39,8 @@ namespace UnityEngine
             if (gameObject.activeInHierarchy) SceneManagement.SceneLoop.AwakeTree(gameObject);
         }
 
+        public void DetachChildren() { foreach (Transform c in this) c.SetParent(null); }
+
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
