@@ -47,11 +47,11 @@ public class PlyLoader : MonoBehaviour
         t, t0, t1, t2, t3, t4, t5,
     }
     /// <summary>
-    /// Byte width of one property in the binary body, used only to check a header's declared type
-    /// against a known name. F and T give -1 because they are expanded into f/f0..f2 and t/t0..t5
-    /// entries.
+    /// Byte width of one property in the binary body, used to check a header's declared type
+    /// against a known name and by PlyLoaderDll to skip what it does not read. F and T give -1
+    /// because they are expanded into f/f0..f2 and t/t0..t5 entries.
     /// </summary>
-    static int GetPropertySize(DataProperty p) 
+    internal static int GetPropertySize(DataProperty p) 
     {
         switch (p) 
         {

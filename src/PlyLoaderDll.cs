@@ -170,23 +170,8 @@ public class PlyLoaderDll : MonoBehaviour
                     case PlyLoader.DataProperty.Z:
                         z = reader.ReadSingle();
                         break;
-                    case PlyLoader.DataProperty.nx:
-                    case PlyLoader.DataProperty.ny:
-                    case PlyLoader.DataProperty.nz:
-                    case PlyLoader.DataProperty.Data32:
-                        reader.BaseStream.Position += 4;
-                        break;
-                    case PlyLoader.DataProperty.Data16:
-                        reader.BaseStream.Position += 2;
-                        break;
-                    case PlyLoader.DataProperty.R:
-                    case PlyLoader.DataProperty.G:
-                    case PlyLoader.DataProperty.B:
-                    case PlyLoader.DataProperty.A:
-                    case PlyLoader.DataProperty.Data8:
-                        reader.BaseStream.Position += 1;
-                        break;
                     default:
+                        reader.BaseStream.Position += PlyLoader.GetPropertySize(p);
                         break;
                 }
             }
@@ -207,11 +192,6 @@ public class PlyLoaderDll : MonoBehaviour
             {
                 switch (p)
                 {
-                    case PlyLoader.DataProperty.f:
-                    case PlyLoader.DataProperty.t:
-                        // List counts are skipped: every face has 3 indices and 6 texcoords.
-                        reader.BaseStream.Position += 1;
-                        break;
                     case PlyLoader.DataProperty.f0:
                     case PlyLoader.DataProperty.f1:
                     case PlyLoader.DataProperty.f2:
@@ -225,16 +205,9 @@ public class PlyLoaderDll : MonoBehaviour
                     case PlyLoader.DataProperty.t5:
                         t[p - PlyLoader.DataProperty.t0] = reader.ReadSingle();
                         break;
-                    case PlyLoader.DataProperty.Data32:
-                        reader.BaseStream.Position += 4;
-                        break;
-                    case PlyLoader.DataProperty.Data16:
-                        reader.BaseStream.Position += 2;
-                        break;
-                    case PlyLoader.DataProperty.Data8:
-                        reader.BaseStream.Position += 1;
-                        break;
                     default:
+                        // List counts are skipped too: every face has 3 indices and 6 texcoords.
+                        reader.BaseStream.Position += PlyLoader.GetPropertySize(p);
                         break;
                 }
             }
