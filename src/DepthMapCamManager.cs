@@ -167,7 +167,7 @@ public class DepthMapCamManager : MonoBehaviour {
         Vector3 dir = r.direction;  // 射线的方向
         float deltaZ = z - camCenter.z;
         float k = deltaZ / dir.z;    // 常数（从相机出发，射线的方向与xyz轴延伸的关系）
-        Vector3 ret = dir * k;      // （从相机出发，射线贯穿到景象平面时的xyz轴位置）
+        Vector3 ret = camCenter + dir * k;      // （从相机出发，射线贯穿到景象平面时的xyz轴位置）
 
         return ret;
     }

@@ -133,6 +133,9 @@ public class DepthNormalRender : MonoBehaviour
         Destroy(m_renderTexture);
         Destroy(GOForRender_PM);
         Destroy(GOForRender_Target);
+        Destroy(camTex);
+        Destroy(mesh_PM);
+        Destroy(mesh_Target);
     }
 
     private void OnRenderImage(RenderTexture source, RenderTexture destination)

@@ -157,7 +157,7 @@ public class FramePlayer : MonoBehaviour
             // chang the Process of the loading
             Scrollbar_PlayBar.size = curFrameNum * 1f / frameCount;
 
-            Button_Load.interactable = true;
+            Button_Load.interactable = false;
         }
 
         // if loading complete
@@ -355,7 +355,7 @@ public class FramePlayer : MonoBehaviour
     {
         if (isShow)
         {
-            for (int index = 0; index < transform.childCount; index++)
+            for (int index = 0; index < matlList.Count; index++)
             {
                 transform.GetChild(index).GetComponent<MeshRenderer>().material.mainTexture = matlList[index];
             }
@@ -412,6 +412,7 @@ public class FramePlayer : MonoBehaviour
     }
     void NextFrame()
     { 
+        if (gbList.Count == 0) return;
             int next_index = (curFrameId + 1) % gbList.Count;
         curFrameId = Mathf.Max(0, curFrameId) % gbList.Count;
 
@@ -429,6 +430,7 @@ public class FramePlayer : MonoBehaviour
 
     void PreFrame()
     {
+        if (gbList.Count == 0) return;
         int pre_index = (gbList.Count + curFrameId - 1) % gbList.Count;
         curFrameId = Mathf.Max(0, curFrameId) % gbList.Count;
 
@@ -643,7 +645,7 @@ public class FramePlayer : MonoBehaviour
     void LoadGender()
     {
         string file = m_projectFolder + "/gender.txt";
-        using (StreamReader sr = new StreamReader(File.Open(file, FileMode.Open)))
+        using (StreamReader sr = new StreamReader(File.OpenRead(file)))
         {
             string Str = sr.ReadLine();
             person_gender = (Gender)(int.Parse(Str));

@@ -93,7 +93,7 @@ public class GeneralCamManager : MonoBehaviour
     {
         float distance = z - camCenter.z;
         float x_bili = distance / r.direction.z;
-        return r.direction * x_bili;
+        return camCenter + r.direction * x_bili;
     }
 
     public static Vector3 Proj2WorldWithZ(Vector3 xyz)

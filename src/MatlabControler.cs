@@ -77,6 +77,9 @@ public class MatlabControler : MonoBehaviour
 
         myProcess.StartInfo.CreateNoWindow = true;
         myProcess.Start();
+        // The redirected output is read as it comes, so a full pipe never blocks the script.
+        myProcess.BeginOutputReadLine();
+        myProcess.BeginErrorReadLine();
 
         myProcess.WaitForExit();
         myProcess.Close();

@@ -11,7 +11,7 @@ public class MeshUtils : MonoBehaviour
     /// </summary>
     public static Mesh GetGlobalMesh(GameObject go)
     {
-        Mesh mesh = new Mesh();
+        Mesh mesh;
         mesh = Instantiate<Mesh>(go.GetComponent<MeshFilter>().sharedMesh);  // 实例化mesh
         Vector3[] vertices = new Vector3[mesh.vertices.Length];
         mesh.vertices.CopyTo(vertices, 0);
@@ -159,7 +159,7 @@ public class MeshUtils : MonoBehaviour
                 corsn.AddRange(GetCorVs(FindElement(n1, edge.iVn), n2));    // 寻找与当前顶点存在边的另一个邻居顶点
                 corsn.AddRange(GetCorVs(FindElement(n2, edge.iVn), n1));
                 edge.iiVn1 = VsIndex2NeighborIndex(corsn[0], n);    // 在邻居节点集合中存储这个满足条件的节点
-                edge.iiVn2 = VsIndex2NeighborIndex(corsn[1], n);
+                edge.iiVn2 = corsn.Count > 1 ? VsIndex2NeighborIndex(corsn[1], n) : -1;    // 边界边只有一个三角形时为-1
                 edges[i].Add(edge);     // 将这个边加入edges列表
             }
         }
@@ -267,7 +267,7 @@ public class MeshUtils : MonoBehaviour
             Debug.Log("No such File!");
             return null;
         }
-        FileStream srFile = File.Open(name, FileMode.Open);
+        FileStream srFile = File.OpenRead(name);
         StreamReader srrFile = new StreamReader(srFile);
         string line = srrFile.ReadLine();
         while (line != null)

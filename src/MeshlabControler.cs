@@ -114,8 +114,9 @@ public class MeshlabControler : MonoBehaviour
             p.StartInfo.FileName = "MeshConvertor.bat";
             p.StartInfo.Arguments = parameter;
             p.Start();
+            p.Close();
         }
-        catch (UnityException)
+        catch (Exception)
         {
             UnityEngine.Debug.Log("Error Ply 2 Obj!!!");
         }

@@ -147,7 +147,7 @@ public class ModelRepairer : ObjectMatcher
     public List<int> LoadIndexCut(string f)
     {
         List<int> output = new List<int>();
-        using (StreamReader sr = new StreamReader(File.Open(f, FileMode.Open)))
+        using (StreamReader sr = new StreamReader(File.OpenRead(f)))
         {
             while (sr.Peek() > -1)
             {

@@ -139,7 +139,7 @@ public class ModelViewer : MonoBehaviour {
         if (Input.GetMouseButton((int)MouseButton.MouseButton_Midle))
         {
             //  Тут движение в сторону
-            transform.Translate(Vector3.right * Input.GetAxis("Mouse X"));
+            center += transform.rotation * Vector3.right * Input.GetAxis("Mouse X");
         }
         // Потом зум
         Distance -= Input.GetAxis("Mouse ScrollWheel") * ZoomSpeed;
@@ -153,6 +153,7 @@ public class ModelViewer : MonoBehaviour {
         {
             //  Если есть покачивание, то делаем чтоб камера подтягивалась
             transform.position = Vector3.Lerp(transform.position, target, Time.deltaTime * Damping);
+            transform.rotation = Quaternion.Lerp(transform.rotation, mRotation, Time.deltaTime * Damping);
         }
         else
         {
@@ -273,7 +274,8 @@ public class ModelViewer : MonoBehaviour {
     /// <returns></returns>
     Quaternion GetRoation(AxisType at,float angle)
     {
-        // Re_X and Re_Z mirror X and Z by flipping the roll from 90 to -90.
+        // Re_X and Re_Z mirror X and Z by flipping the roll from 90 to -90, Re_Y mirrors Y by
+        // flipping it from 180 to 0.
         switch (at)
         {
             case AxisType.X:
@@ -285,7 +287,7 @@ public class ModelViewer : MonoBehaviour {
             case AxisType.Re_X:
                 return Quaternion.Euler(angle, -180, -90);
             case AxisType.Re_Y:
-                return Quaternion.Euler(0, angle, -180);
+                return Quaternion.Euler(0, angle, 0);
             case AxisType.Re_Z:
                 return Quaternion.Euler(angle, 90, -90);
         }

@@ -287,16 +287,16 @@ public class MoveSkeletonPerFrame : MonoBehaviour
                 continue;
             }
 
-            using (StreamReader sr = new StreamReader(File.Open(info_i.FullName, FileMode.Open)))
+            using (StreamReader sr = new StreamReader(File.OpenRead(info_i.FullName)))
             {
                 List<Vector3> vList = new List<Vector3>();
                 while (sr.Peek() > -1)
                 {
                     string curLine = sr.ReadLine();
                     string[] point_i = curLine.Split(' ');
-                    float v_x = float.Parse(point_i[0]);
-                    float v_y = float.Parse(point_i[1]);
-                    float v_z = float.Parse(point_i[2]);
+                    float v_x = Parse(point_i[0]);
+                    float v_y = Parse(point_i[1]);
+                    float v_z = Parse(point_i[2]);
                     vList.Add(new Vector3(v_x, v_y, v_z));
                 }
                 sr.Close();
@@ -311,16 +311,16 @@ public class MoveSkeletonPerFrame : MonoBehaviour
     public List<Vector3> LoadKeypoints_perframe(string f)
     {
         List<Vector3> load_movement;
-        using (StreamReader sr = new StreamReader(File.Open(f, FileMode.Open)))
+        using (StreamReader sr = new StreamReader(File.OpenRead(f)))
         {
             List<Vector3> vList = new List<Vector3>();
             while (sr.Peek() > -1)
             {
                 string curLine = sr.ReadLine();
                 string[] point_i = curLine.Split(' ');
-                float v_x = float.Parse(point_i[0]);
-                float v_y = float.Parse(point_i[1]);
-                float v_z = float.Parse(point_i[2]);
+                float v_x = Parse(point_i[0]);
+                float v_y = Parse(point_i[1]);
+                float v_z = Parse(point_i[2]);
 
                 Vector3 curPoint = new Vector3(v_x, v_y, v_z);
                 curPoint = m_GlobalRt.inverse.MultiplyPoint3x4(curPoint);
@@ -339,16 +339,16 @@ public class MoveSkeletonPerFrame : MonoBehaviour
     public List<Vector3> LoadArmKeypoints_perframe(string f)
     {
         List<Vector3> load_movement = new List<Vector3>();
-        using (StreamReader sr = new StreamReader(File.Open(f, FileMode.Open)))
+        using (StreamReader sr = new StreamReader(File.OpenRead(f)))
         {
             List<Vector3> vList = new List<Vector3>();
             while (sr.Peek() > -1)
             {
                 string curLine = sr.ReadLine();
                 string[] point_i = curLine.Split(' ');
-                float v_x = float.Parse(point_i[0]);
-                float v_y = float.Parse(point_i[1]);
-                float v_z = float.Parse(point_i[2]);
+                float v_x = Parse(point_i[0]);
+                float v_y = Parse(point_i[1]);
+                float v_z = Parse(point_i[2]);
 
                 Vector3 curPoint = new Vector3(v_x, v_y, v_z);
                 curPoint = m_GlobalRt.inverse.MultiplyPoint3x4(curPoint);
@@ -376,21 +376,21 @@ public class MoveSkeletonPerFrame : MonoBehaviour
                 continue;
             }
 
-            using (StreamReader sr = new StreamReader(File.Open(info_i.FullName, FileMode.Open)))
+            using (StreamReader sr = new StreamReader(File.OpenRead(info_i.FullName)))
             {
 
                 List<Detection> vList = new List<Detection>();
                 while (sr.Peek() > -1)
                 {
-                    int curFrameId = (int)float.Parse(sr.ReadLine());
+                    int curFrameId = (int)Parse(sr.ReadLine());
                     List<Vector3> curLandmarks = new List<Vector3>();
                     for (int point_i = 0; point_i < keypoint_count; ++point_i)
                     {
                         string curLine = sr.ReadLine();
                         string[] coors = curLine.Split(' ');
-                        float v_x = float.Parse(coors[0]);
-                        float v_y = float.Parse(coors[1]);
-                        float v_z = float.Parse(coors[2]);
+                        float v_x = Parse(coors[0]);
+                        float v_y = Parse(coors[1]);
+                        float v_z = Parse(coors[2]);
                         curLandmarks.Add(new Vector3(v_x, v_y, v_z));
                     }
                     Detection curDetection = new Detection(curFrameId, curLandmarks);
@@ -418,7 +418,7 @@ public class MoveSkeletonPerFrame : MonoBehaviour
             return null;
         }
 
-        FileSystemInfo[] files = dir.GetFileSystemInfos();
+        FileSystemInfo[] files = dir.GetFiles();
         Array.Sort(files, (a, b) => string.CompareOrdinal(a.Name, b.Name));
         for (int i = 0; i < files.Length; ++i)
         {
@@ -493,10 +493,10 @@ public class MoveSkeletonPerFrame : MonoBehaviour
         oDom.Load(path);
 
         XmlNode xT = oDom.SelectSingleNode("/opencv_storage/T/data");
-        string[] sT = xT.InnerText.Split(' ');
+        string[] sT = xT.InnerText.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
         XmlNode xR = oDom.SelectSingleNode("/opencv_storage/R/data");
-        string[] sR = xR.InnerText.Split(' ');
+        string[] sR = xR.InnerText.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
         Matrix4x4 oragin_RT = Matrix4x4.identity;
         //m33
@@ -521,6 +521,6 @@ public class MoveSkeletonPerFrame : MonoBehaviour
 
     private float Parse(string s)
     {
-        return float.Parse(s, System.Globalization.NumberStyles.Float);
+        return float.Parse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
     }
 }

@@ -140,7 +140,7 @@ public class MoveSkeletonSMPL : MonoBehaviour {
         foreach (string curLine in File.ReadAllLines(path))
         {
             string[] point_i = curLine.Split(' ');
-            bodyMovement.Add(new Vector3(float.Parse(point_i[0]), float.Parse(point_i[1]), float.Parse(point_i[2])));
+            bodyMovement.Add(new Vector3(Parse(point_i[0]), Parse(point_i[1]), Parse(point_i[2])));
         }
 
         AnimateBody();
@@ -326,9 +326,9 @@ public class MoveSkeletonSMPL : MonoBehaviour {
         xml.XmlResolver = null;
         xml.Load(path);
         XmlNode nodeT = xml.SelectSingleNode("/opencv_storage/T/data");
-        string[] t_str = nodeT.InnerText.Split(' ');
+        string[] t_str = nodeT.InnerText.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
         XmlNode nodeR = xml.SelectSingleNode("/opencv_storage/R/data");
-        string[] r_str = nodeR.InnerText.Split(' ');
+        string[] r_str = nodeR.InnerText.Split(new[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 
         Matrix4x4 m_global_rt = Matrix4x4.identity;
 
@@ -350,7 +350,7 @@ public class MoveSkeletonSMPL : MonoBehaviour {
     }
 
     private float Parse(string s) {
-        return float.Parse(s, System.Globalization.NumberStyles.Float);
+        return float.Parse(s, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     void OnDrawGizmos()

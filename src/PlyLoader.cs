@@ -149,6 +149,7 @@ public class PlyLoader : MonoBehaviour
     public void LoadFromFolder(string folder) 
     {
         
+        foreach (var model in models) Destroy(model);
         models.Clear();
         // Only PLYs allowed
         var files = Directory.GetFiles(folder, "*.ply");
@@ -248,9 +249,13 @@ public class PlyLoader : MonoBehaviour
     {
         try
         {
-            FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-            var header = ReadDataHeader(new StreamReader(stream));
-            var data = ReadDataBody(header, new BinaryReader(stream));
+            DataHeader header;
+            DataBody data;
+            using (FileStream stream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                header = ReadDataHeader(new StreamReader(stream));
+                data = ReadDataBody(header, new BinaryReader(stream));
+            }
 
             Mesh mesh = new Mesh();
             mesh.name = Path.GetFileNameWithoutExtension(path);

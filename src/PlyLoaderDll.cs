@@ -21,6 +21,7 @@ public class PlyLoaderDll : MonoBehaviour
 
     public void LoadFromFolder(string folder)
     {
+        foreach (var model in models) Destroy(model);
         models.Clear();
         completedNumber = -1;
         // Only PLYs allowed

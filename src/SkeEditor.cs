@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -30,7 +31,7 @@ public class SkeEditor : MonoBehaviour {
             List<Vector3> ske = new List<Vector3>();
             foreach (string curLine in File.ReadAllLines(file)) {
                 string[] point_i = curLine.Split(' ');
-                ske.Add(new Vector3(float.Parse(point_i[0]), float.Parse(point_i[1]), float.Parse(point_i[2])));
+                ske.Add(new Vector3(float.Parse(point_i[0], CultureInfo.InvariantCulture), float.Parse(point_i[1], CultureInfo.InvariantCulture), float.Parse(point_i[2], CultureInfo.InvariantCulture)));
             }
             skeletons.Add(ske);
         }

@@ -22,8 +22,8 @@ public class SmoothRotation : MonoBehaviour
         Axis_Z,
     }
     /// <summary>
-    /// Each Update turns by angle times fixedDeltaTime. At the default 30 and a 0.02 fixedDeltaTime
-    /// that is 0.6 degrees per frame.
+    /// Degrees per second: each Update turns by angle times deltaTime. At the default 30 and a 0.02
+    /// deltaTime that is 0.6 degrees per frame.
     /// </summary>
     [Range(0, 360)]
     public float angle = 30;
@@ -58,8 +58,8 @@ public class SmoothRotation : MonoBehaviour
     {
         Vector3 Axis = rotateDirection == RotateDirection.LeftL || rotateDirection == RotateDirection.LeftR || rotateDirection==RotateDirection.RightL || rotateDirection == RotateDirection.RightR ? Vector3.right : Vector3.up;
         float flag = rotateDirection == RotateDirection.LeftL || rotateDirection == RotateDirection.RightL || rotateDirection == RotateDirection.UpU || rotateDirection == RotateDirection.DownU ? 1 : -1;
-        transform.Rotate(Axis * angle * Time.fixedDeltaTime * flag);
-        tempAngle += angle * Time.fixedDeltaTime;
+        transform.Rotate(Axis * angle * Time.deltaTime * flag);
+        tempAngle += angle * Time.deltaTime;
         if (tempAngle >= angle)
         {
             switch (rotateDirection)
@@ -118,10 +118,8 @@ public class SmoothRotation : MonoBehaviour
         {
             Axis = Vector3.forward;
         }
-        // The step uses fixedDeltaTime but runs once per Update, so the turn per second follows
-        // the frame rate.
-        transform.Rotate(Axis * angle * Time.fixedDeltaTime * flag);
-        tempAngle += angle * Time.fixedDeltaTime;
+        transform.Rotate(Axis * angle * Time.deltaTime * flag);
+        tempAngle += angle * Time.deltaTime;
         // Here tempAngle only counts the turned degrees and wraps to 0 past 400.
         if (tempAngle >= 400)
         {

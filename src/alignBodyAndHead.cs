@@ -29,14 +29,14 @@ public class alignBodyAndHead : MonoBehaviour {
 
     }
     /// <summary>
-    /// Returns the vertex with the largest y from the first MeshFilter in go or its children.
-    /// Because the test is strict, ties keep the first vertex found.
+    /// Returns the vertex with the largest local y from the first MeshFilter in go or its children,
+    /// in world space. Because the test is strict, ties keep the first vertex found.
     /// </summary>
     Vector3 getHead(GameObject go) {
         Mesh mesh = go.GetComponentInChildren<MeshFilter>().mesh;
         Vector3[] vertices = mesh.vertices;
         int num = vertices.Length;
-        float maxh = 0f;
+        float maxh = float.MinValue;
         int index = -100000;
         for (int i = 0; i < num; i++) {
             if (vertices[i].y > maxh) {
@@ -45,7 +45,7 @@ public class alignBodyAndHead : MonoBehaviour {
             }
         }
         print(string.Format("target: {0}", index));
-        return vertices[index];
+        return go.GetComponentInChildren<MeshFilter>().transform.TransformPoint(vertices[index]);
     }
 
     Vector3 getbodyHead(GameObject go) {
@@ -55,7 +55,7 @@ public class alignBodyAndHead : MonoBehaviour {
         go.GetComponentInChildren<SkinnedMeshRenderer>().BakeMesh(mesh);
         Vector3[] vertices = mesh.vertices;
         int num = vertices.Length;
-        float maxh = 0f;
+        float maxh = float.MinValue;
         int index = -100000;
         for (int i = 0; i < num; i++) {
             if (vertices[i].y > maxh) {
@@ -64,7 +64,7 @@ public class alignBodyAndHead : MonoBehaviour {
             }
         }
         print(index);
-        return vertices[index];
+        return go.GetComponentInChildren<SkinnedMeshRenderer>().transform.TransformPoint(vertices[index]);
     }
 
     void OnDrawGizmos() {
@@ -83,10 +83,14 @@ public class alignBodyAndHead : MonoBehaviour {
     }
 
     public static Quaternion MatrixToQuaternion(ref Matrix4x4 mat) {
-        // s is the quaternion's w, from the matrix trace. For the identity matrix s is 1 and x, y
-        // and z come out 0.
-        float s = (Mathf.Sqrt(1 + mat.m00 + mat.m11 + mat.m22) / 2);
-        Quaternion q = new Quaternion((mat.m21 - mat.m12) / (4 * s), (mat.m02 - mat.m20) / (4 * s), (mat.m10 - mat.m01) / (4 * s), s);
+        // The scale is divided out of the columns first. s is the quaternion's w, from the trace. For
+        // the identity matrix s is 1 and x, y and z come out 0; near a half turn s goes to 0, so the
+        // rotation is taken from the columns instead.
+        Vector3 scale = ExtractScaleFromMatrix(ref mat);
+        Matrix4x4 m = mat * Matrix4x4.Scale(new Vector3(1 / scale.x, 1 / scale.y, 1 / scale.z));
+        float s = (Mathf.Sqrt(Mathf.Max(0, 1 + m.m00 + m.m11 + m.m22)) / 2);
+        if (s < 0.1f) return ExtractRotationFromMatrix(ref m);
+        Quaternion q = new Quaternion((m.m21 - m.m12) / (4 * s), (m.m02 - m.m20) / (4 * s), (m.m10 - m.m01) / (4 * s), s);
         return q;
     }
 

@@ -45,6 +45,7 @@ public class initSelvabexData : MonoBehaviour
         exe_depth.StartInfo.UseShellExecute = false;
         exe_depth.Start();
         exe_depth.WaitForExit();//可能超时
+        exe_depth.Close();
     }
 
     void exep_depth_Exited(object sender, System.EventArgs e)
@@ -71,6 +72,7 @@ public class initSelvabexData : MonoBehaviour
         
         exe_pose.Start();
         exe_pose.WaitForExit();//可能超时
+        exe_pose.Close();
     }
 
     void exep_pose_Exited(object sender, System.EventArgs e)

@@ -363,8 +363,8 @@ public class refineJoints : MonoBehaviour
         Vector3 p = DepthMapCamManager.RayToVector3(camRays[jointX * length1 + jointY], depthMap[jointY, jointX]);
         int m = 1;
         // Only offsets with i²+j² exactly m² are tried: m=1 gives the four direct neighbours, and
-        // m=5 includes (3,4).
-        while (p.x == 0 && p.y == 0 && p.z == 0) {
+        // m=5 includes (3,4). The search ends once m passes the map's diagonal.
+        while (p.x == 0 && p.y == 0 && p.z == 0 && m * m < length1 * length1 + length2 * length2) {
             bool flag = true;
             for (int i = -m; i <= m && flag; i++)
             {

@@ -58,6 +58,14 @@ public class FrameTests
         Assert.Equal(new[] { "0005" }, Names(player));
         Assert.True(player.GetChild(0).gameObject.activeSelf);
         Assert.Equal(new Vector3(-4.5f, 0.5f, 0.2f), TestScene.Get<ModelViewer>("Main Camera").center);
+
+        // A loader on its own, given another folder, takes its earlier models away.
+        var loader = new GameObject("loader").AddComponent<PlyLoader>();
+        loader.LoadFromFolder(dir);
+        TestScene.Run("frames 4");
+        loader.LoadFromFolder(second);
+        TestScene.Run("frames 3");
+        Assert.Equal(new[] { "0005" }, Names(loader.transform));
     }
 
     [Fact]
@@ -108,6 +116,8 @@ public class FrameTests
         Assert.Equal(plain.triangles, full.triangles);
         // The winding is reversed with the mirrored x: face (0, 1, 4) becomes (4, 1, 0).
         Assert.Equal(new[] { 4, 1, 0 }, full.triangles.Take(3).ToArray());
+        // The file is closed again.
+        using (File.Open(Path.Combine(dir, "full.ply"), FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
     }
 
     [Fact]

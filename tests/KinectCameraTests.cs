@@ -115,6 +115,9 @@ public class KinectCameraTests
         var corner = DepthMapCamManager.Proj2WorldWithZ(new Vector3(0, 0, 3));
         Assert.True(corner.x < 0 && corner.y < 0);
         Assert.Equal(3f, corner.z, 4);
+        // A camera off the origin: the point is found from where the camera stands.
+        cam.transform.position = DepthMapCamManager.camCenter = new Vector3(1, 0.5f, 0);
+        TestScene.Near(new Vector3(1, 0.5f, 2), DepthMapCamManager.Proj2WorldWithZ(new Vector3(256, 212, 2)), 1e-3f);
 
         DepthMapCamManager.SetCameraToViCamera();
         Assert.Equal(new Rect((Screen.width - 480) / 2f / Screen.width, (Screen.height - 640) / 2f / Screen.height,
@@ -148,6 +151,8 @@ public class KinectCameraTests
         System.Func<float, float, Vector3> pixel = (x, y) => new Vector3(x * r.width / 1920, (1080 - y) * r.height / 1080, 2);
         TestScene.Near(new Vector3(0, 0, 2), GeneralCamManager.Proj2WorldWithZ(pixel(cx, cy)), 0.01f);
         TestScene.Near(new Vector3(2, 0, 2), GeneralCamManager.Proj2WorldWithZ(pixel(cx + fx, cy)), 0.01f);
+        GeneralCamManager.cam.transform.position = GeneralCamManager.camCenter = new Vector3(1, 0.5f, 0);
+        TestScene.Near(new Vector3(1, 0.5f, 2), GeneralCamManager.Proj2WorldWithZ(pixel(cx, cy)), 0.01f);
     }
 
     [Fact]

@@ -29,6 +29,31 @@ public class MeshToolTests
     }
 
     [Fact]
+    public void MatlabControler_RunMatlabScript_FinishesWhenTheScriptPrintsMoreThanAPipeHolds()
+    {
+        string work = TestScene.TempDir();
+        Directory.CreateDirectory(Path.Combine(work, "Matlab"));
+        string bin = TestScene.TempDir();
+        File.WriteAllText(Path.Combine(bin, "matlab"), "#!/bin/sh\nhead -c 300000 /dev/zero\nhead -c 300000 /dev/zero >&2\n");
+        System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "matlab")).WaitForExit();
+        string cwd = Environment.CurrentDirectory;
+        string path = Environment.GetEnvironmentVariable("PATH");
+        try
+        {
+            Environment.CurrentDirectory = work;
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            TestScene.Build();
+            var run = System.Threading.Tasks.Task.Run(() => TestScene.Get<MatlabControler>("Player").Run_MatlabScript());
+            Assert.True(run.Wait(20000), "Run_MatlabScript still waits for matlab");
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
+    [Fact]
     public void MeshlabPoisson_RunsMeshConvertorWithTheFoldersAndFormats()
     {
         string dir = TestScene.TempDir();
@@ -113,6 +138,13 @@ public class MeshToolTests
                 Assert.Equal(Enumerable.Range(0, 4).Where(x => x != i && x != e.iVn), across);
             }
         }
+
+        // An open fan: a rim edge has one triangle, so nothing lies across its other side.
+        var open = Fan(seam: false);
+        MeshUtils.FindNeighbors(open, NoDuplicates(8), out n1, out n2);
+        var rim = MeshUtils.FindEdge(open, n1, n2, NoDuplicates(8))[1].Single(e => e.iVn == 2);
+        Assert.Equal(0, n1[1].Concat(n2[1]).Distinct().ToList()[rim.iiVn1]);
+        Assert.Equal(-1, rim.iiVn2);
     }
 
     [Fact]

@@ -15,19 +15,19 @@ public class SkeletonDataTests
     public void RefineJoints_KeyJ_LiftsOpenPoseJointsWithTheViDepthMap_To22Joints()
     {
         string dir = TestScene.TempDir();
-        // Vi depth: line c is image column c (480), its 640 values the rows; a plane at 1.5 m
-        // with the body at the given depth (columns 150-329, rows 150-489).
-        Action<string> writeDepth = body =>
+        // Vi depth: line c is image column c (480), its 640 values the rows; a plane at the given
+        // depth with the body at its own (columns 150-329, rows 150-489).
+        Action<string, string> writeDepth = (body, plane) =>
         {
             var depth = new StringBuilder();
             for (int c = 0; c < 480; c++)
             {
-                for (int r = 0; r < 640; r++) depth.Append(c >= 150 && c < 330 && r >= 150 && r < 490 ? body + " " : "1.5 ");
+                for (int r = 0; r < 640; r++) depth.Append(c >= 150 && c < 330 && r >= 150 && r < 490 ? body + " " : plane + " ");
                 depth.Append('\n');
             }
             File.WriteAllText(Path.Combine(dir, "depth.txt"), depth.ToString());
         };
-        writeDepth("1");
+        writeDepth("1", "1.5");
         // OpenPose: 18 (column, row, confidence) triples on the body.
         var keypoints = Enumerable.Range(0, 18).SelectMany(k => new[] { 200 + 5 * k, 210 + 12 * k, 0.9f });
         File.WriteAllText(Path.Combine(dir, "keypoints.json"), "{\"people\":[{\"pose_keypoints_2d\":[" +
@@ -50,9 +50,15 @@ public class SkeletonDataTests
 
         // A second capture, the body now at 2.5 m, finds its own depth range.
         File.Delete(output);
-        writeDepth("2.5");
+        writeDepth("2.5", "1.5");
         TestScene.Run(capture);
         Assert.All(File.ReadAllLines(output), l => Assert.InRange(float.Parse(l.Split(' ')[2], CultureInfo.CurrentCulture), 2.3f, 2.55f));
+
+        // A blank depth map: the search for a depth around a keypoint gives up, and the joints are written.
+        File.Delete(output);
+        writeDepth("0", "0");
+        TestScene.Run(capture);
+        Assert.Equal(22, File.ReadAllLines(output).Length);
     }
 
     [Fact]
@@ -86,6 +92,9 @@ public class SkeletonDataTests
         TestScene.Build();
         var body = TestScene.Find("male_bs_all").transform;
         var target = TestScene.Find("target").transform;
+        // Neither stands at the origin as it was made.
+        target.position = new Vector3(2, 0.5f, 1);
+        body.rotation = Quaternion.Euler(0, 30, 0);
         Vector3 before = body.position;
         TestScene.Run("frames 1");
 
@@ -111,6 +120,11 @@ public class SkeletonDataTests
         TestScene.Near(position, p, 1e-3f);
         TestScene.Near(scale, s, 1e-3f);
         Assert.True(Quaternion.Angle(rotation, r.normalized) < 0.1f, "rotation " + r.normalized.eulerAngles);
+        // The scale is divided out, and a half turn (trace -1) still gives its rotation.
+        alignBodyAndHead.DecomposeMatrix(ref scaled, out p, out r, out s);
+        Assert.True(Quaternion.Angle(rotation, r.normalized) < 0.1f, "scaled rotation " + r.normalized.eulerAngles);
+        var half = Matrix4x4.TRS(position, Quaternion.Euler(0, 180, 0), scale);
+        Assert.True(Quaternion.Angle(Quaternion.Euler(0, 180, 0), alignBodyAndHead.MatrixToQuaternion(ref half)) < 0.1f);
 
         var go = new GameObject("matrix");
         alignBodyAndHead.SetTransformFromMatrix(go.transform, ref m);

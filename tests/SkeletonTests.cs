@@ -11,9 +11,15 @@ public class SkeletonTests
     [Fact]
     public void Hand_BeginMoveLoadsTheGlobalRTAndRefeshHandFitsTheFrame()
     {
+        TestScene.InCommaCulture(HandFitsTheFrame);
+    }
+
+    static void HandFitsTheFrame()
+    {
         string dir = TestScene.TempDir();
-        File.WriteAllText(Path.Combine(dir, "rt.xml"), "<opencv_storage><R><data>1 0 0 0 1 0 0 0 1</data></R>" +
-            "<T><data>1 0 0</data></T></opencv_storage>");
+        // OpenCV's storage spreads the data over lines with runs of spaces.
+        File.WriteAllText(Path.Combine(dir, "rt.xml"), "<opencv_storage><R><data>\n    1. 0. 0.  0. 1. 0.\n    0. 0. 1.</data></R>" +
+            "<T><data>\n    1.0e+00 0. 0.</data></T></opencv_storage>");
         Directory.CreateDirectory(Path.Combine(dir, "left"));
         Directory.CreateDirectory(Path.Combine(dir, "arm"));
         // The root, then four joints for each finger, spread out.
@@ -59,6 +65,11 @@ public class SkeletonTests
     [Fact]
     public void SmplBody_EachNextFramePosesTheJointsFromThatFramesBodyFile()
     {
+        TestScene.InCommaCulture(BodyFollowsTheFrames);
+    }
+
+    static void BodyFollowsTheFrames()
+    {
         string dir = TestScene.TempDir();
         Directory.CreateDirectory(Path.Combine(dir, "model"));
         Directory.CreateDirectory(Path.Combine(dir, "Skeleton", "body"));
@@ -84,9 +95,14 @@ public class SkeletonTests
     [Fact]
     public void SkeletonEditor_LoadReadsTheMatchingFilesInNameOrder()
     {
+        TestScene.InCommaCulture(EditorLoadsSkeletons);
+    }
+
+    static void EditorLoadsSkeletons()
+    {
         string dir = TestScene.TempDir();
         TestScene.WritePoints(Path.Combine(dir, "b.txt"), new[] { Vector3.one, Vector3.up, Vector3.right });
-        TestScene.WritePoints(Path.Combine(dir, "a.txt"), new[] { Vector3.zero, Vector3.forward });
+        TestScene.WritePoints(Path.Combine(dir, "a.txt"), new[] { new Vector3(0.5f, 0, 0), Vector3.forward });
         File.WriteAllText(Path.Combine(dir, "c.dat"), "1 2 3");
 
         TestScene.Build();
@@ -94,7 +110,7 @@ public class SkeletonTests
             "type Canvas/Function_SkeletonEditor/IF_Pattern *.txt", "click Canvas/Function_SkeletonEditor/Button_Load");
         var skeletons = TestScene.Get<SkeEditor>("SkeEditor").skeletons;
         Assert.Equal(2, skeletons.Count);
-        Assert.Equal(new[] { Vector3.zero, Vector3.forward }, skeletons[0]);
+        Assert.Equal(new[] { new Vector3(0.5f, 0, 0), Vector3.forward }, skeletons[0]);
         Assert.Equal(3, skeletons[1].Count);
     }
 

@@ -54,6 +54,15 @@ public static class TestScene
         }
     }
 
+    /// <summary>Runs body where decimals are written with a comma, as on a German system.</summary>
+    public static void InCommaCulture(Action body)
+    {
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+        try { body(); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+    }
+
     public static string TempDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "motion-tests", Guid.NewGuid().ToString("N"));

@@ -25,10 +25,15 @@ public class ViewTests
         TestScene.Run("mouse 1 10 0");
         Assert.True(Quaternion.Angle(before, cam.rotation) > 1);
 
+        // Released, the damped turn goes on until the camera aims at the orbit centre.
         TestScene.Run("frames 200");
+        TestScene.Near((viewer.center - cam.position).normalized, cam.rotation * Vector3.forward, 1e-3f);
         var rested = cam.position;
         TestScene.Run("mouse 2 1 0");
         Assert.NotEqual(rested, cam.position);
+        // The pan moves the centre with it, so it lasts.
+        TestScene.Run("frames 200");
+        TestScene.Near(rested + cam.rotation * Vector3.right, cam.position, 1e-2f);
 
         TestScene.Run("scroll 1");
         Assert.Equal(3f, viewer.Distance);
@@ -45,7 +50,7 @@ public class ViewTests
         var expected = new[]
         {
             Quaternion.Euler(30, -180, 90), Quaternion.Euler(0, 30, 180), Quaternion.Euler(30, 90, 90),
-            Quaternion.Euler(30, -180, -90), Quaternion.Euler(0, 30, -180), Quaternion.Euler(30, 90, -90),
+            Quaternion.Euler(30, -180, -90), Quaternion.Euler(0, 30, 0), Quaternion.Euler(30, 90, -90),
         };
         for (int axis = 5; axis >= 0; axis--)
         {
