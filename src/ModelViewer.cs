@@ -153,6 +153,7 @@ public class ModelViewer : MonoBehaviour {
         {
             //  Если есть покачивание, то делаем чтоб камера подтягивалась
             transform.position = Vector3.Lerp(transform.position, target, Time.deltaTime * Damping);
+            //  Делаем плавный поворот
             transform.rotation = Quaternion.Lerp(transform.rotation, mRotation, Time.deltaTime * Damping);
         }
         else
@@ -171,12 +172,8 @@ public class ModelViewer : MonoBehaviour {
         mRotation = GetRoation(rotation_axis,angle_horizontal);
 
 
-        if (isNeedDamping)
-        {
-            //  Делаем плавный поворот
-            transform.rotation = Quaternion.Lerp(transform.rotation, mRotation, Time.deltaTime * Damping);
-        }
-        else
+        // With damping, LateUpdate turns the camera a step toward mRotation each frame.
+        if (!isNeedDamping)
         {
             transform.rotation = mRotation;
         }

@@ -33,7 +33,8 @@ public class alignBodyAndHead : MonoBehaviour {
     /// in world space. Because the test is strict, ties keep the first vertex found.
     /// </summary>
     Vector3 getHead(GameObject go) {
-        Mesh mesh = go.GetComponentInChildren<MeshFilter>().mesh;
+        MeshFilter filter = go.GetComponentInChildren<MeshFilter>();
+        Mesh mesh = filter.mesh;
         Vector3[] vertices = mesh.vertices;
         int num = vertices.Length;
         float maxh = float.MinValue;
@@ -45,14 +46,15 @@ public class alignBodyAndHead : MonoBehaviour {
             }
         }
         print(string.Format("target: {0}", index));
-        return go.GetComponentInChildren<MeshFilter>().transform.TransformPoint(vertices[index]);
+        return filter.transform.TransformPoint(vertices[index]);
     }
 
     Vector3 getbodyHead(GameObject go) {
         Mesh mesh = new Mesh();
         // BakeMesh captures the skinned mesh in its current pose, so the head is searched where
         // the posed body is, not in the bind pose.
-        go.GetComponentInChildren<SkinnedMeshRenderer>().BakeMesh(mesh);
+        SkinnedMeshRenderer skin = go.GetComponentInChildren<SkinnedMeshRenderer>();
+        skin.BakeMesh(mesh);
         Vector3[] vertices = mesh.vertices;
         int num = vertices.Length;
         float maxh = float.MinValue;
@@ -64,7 +66,7 @@ public class alignBodyAndHead : MonoBehaviour {
             }
         }
         print(index);
-        return go.GetComponentInChildren<SkinnedMeshRenderer>().transform.TransformPoint(vertices[index]);
+        return skin.transform.TransformPoint(vertices[index]);
     }
 
     void OnDrawGizmos() {

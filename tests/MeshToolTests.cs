@@ -36,21 +36,12 @@ public class MeshToolTests
         string bin = TestScene.TempDir();
         File.WriteAllText(Path.Combine(bin, "matlab"), "#!/bin/sh\nhead -c 300000 /dev/zero\nhead -c 300000 /dev/zero >&2\n");
         System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "matlab")).WaitForExit();
-        string cwd = Environment.CurrentDirectory;
-        string path = Environment.GetEnvironmentVariable("PATH");
-        try
+        TestScene.InFolder(work, bin, () =>
         {
-            Environment.CurrentDirectory = work;
-            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
             TestScene.Build();
             var run = System.Threading.Tasks.Task.Run(() => TestScene.Get<MatlabControler>("Player").Run_MatlabScript());
             Assert.True(run.Wait(20000), "Run_MatlabScript still waits for matlab");
-        }
-        finally
-        {
-            Environment.CurrentDirectory = cwd;
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
+        });
     }
 
     [Fact]

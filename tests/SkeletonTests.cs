@@ -128,23 +128,14 @@ public class SkeletonTests
         File.WriteAllText(Path.Combine(project, "indexCut", "0001.txt"), "0\n");
         string work = TestScene.TempDir();
         Directory.CreateDirectory(Path.Combine(work, "Matlab"));
-        string cwd = Environment.CurrentDirectory;
-        string path = Environment.GetEnvironmentVariable("PATH");
-        try
+        TestScene.InFolder(work, Path.Combine(TestScene.Repo, "stubs/bin"), () =>
         {
-            Environment.CurrentDirectory = work;
-            Environment.SetEnvironmentVariable("PATH", Path.Combine(TestScene.Repo, "stubs/bin") + ":" + path);
             TestScene.Build();
             TestScene.Run("frames 1", "set filePath.ProjectPath " + work + "/",
                 "choose Canvas/Function_Data/Dropdown_CurFolder 1", "type Canvas/Function_Data/IF_LoadFolder " + project,
                 "frames 1", "click Canvas/Function_Data/Button_Load", "frames 3",
                 "click Canvas/Function_ObjectMatcher/Button_Repair", "frames 8");
-        }
-        finally
-        {
-            Environment.CurrentDirectory = cwd;
-            Environment.SetEnvironmentVariable("PATH", path);
-        }
+        });
 
         var config = File.ReadAllLines(Path.Combine(work, "Matlab", "config_selectvertex.txt"));
         Assert.Equal(project, config[0]);

@@ -63,6 +63,24 @@ public static class TestScene
         finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
     }
 
+    /// <summary>Runs body from folder dir with bin first on PATH, as the tools are started from there.</summary>
+    public static void InFolder(string dir, string bin, Action body)
+    {
+        string cwd = Environment.CurrentDirectory;
+        string path = Environment.GetEnvironmentVariable("PATH");
+        try
+        {
+            Environment.CurrentDirectory = dir;
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            body();
+        }
+        finally
+        {
+            Environment.CurrentDirectory = cwd;
+            Environment.SetEnvironmentVariable("PATH", path);
+        }
+    }
+
     public static string TempDir()
     {
         string dir = Path.Combine(Path.GetTempPath(), "motion-tests", Guid.NewGuid().ToString("N"));
