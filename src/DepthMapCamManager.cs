@@ -158,7 +158,7 @@ public class DepthMapCamManager : MonoBehaviour {
     // 将相机坐标点转化为空间中的射线
     public static Ray CamPointToRay(float x, float y)
     {
-        return cam.ScreenPointToRay((Vector3)Camera2Screen(new Vector2(x,y)));
+        return cam.ScreenPointToRay(Camera2Screen(new Vector2(x,y)));
     }
 
     // 从摄像机出发的射线 (射线，深度信息）
@@ -175,7 +175,7 @@ public class DepthMapCamManager : MonoBehaviour {
     // 将屏幕坐标与带有深度信息的图转换成世界坐标
     public static Vector3 Proj2WorldWithZ(Vector3 xyz)
     {
-        Ray r = cam.ScreenPointToRay((Vector3)Camera2Screen(new Vector2(xyz.x, xyz.y)));
+        Ray r = cam.ScreenPointToRay(Camera2Screen(new Vector2(xyz.x, xyz.y)));
         return RayToVector3(r, xyz.z);
     }
 

@@ -47,8 +47,8 @@ public class DepthNormalRender : MonoBehaviour
     {
         float viewX = (Screen.width - cameraWidth) / 2.0f / Screen.width;
         float viewY = (Screen.height - cameraHeight) / 2.0f / Screen.height;
-        float viewW = (float)cameraWidth / (float)Screen.width;
-        float viewH = (float)cameraHeight / (float)Screen.height;
+        float viewW = (float)cameraWidth / Screen.width;
+        float viewH = (float)cameraHeight / Screen.height;
         cam.rect = new Rect(viewX, viewY, viewW, viewH);
     }
 

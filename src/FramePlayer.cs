@@ -567,31 +567,26 @@ public class FramePlayer : MonoBehaviour
 
     public static string FindSkeletonFolder(string projectFolder)
     {
-        string m_folder = projectFolder + "\\skeleton\\";
-        return m_folder;
+        return projectFolder + "\\skeleton\\";
     }
     public static string FindMaskFolder(string projectFolder)
     {
-        string m_folder = projectFolder + "\\mask\\";
-        return m_folder;
+        return projectFolder + "\\mask\\";
     }
 
     public static string FindModelFolder(string projectFolder)
     {
-        string m_folder = projectFolder + "\\model\\";
-        return m_folder;
+        return projectFolder + "\\model\\";
     }
 
     public static string FindOutputFolder(string projectFolder)
     {
-        string m_folder = projectFolder + "\\output_obj\\";
-        return m_folder;
+        return projectFolder + "\\output_obj\\";
     }
 
     public static string FindIndexCutFolder(string projectFolder)
     {
-        string m_folder = projectFolder + "\\indexCut\\";
-        return m_folder;
+        return projectFolder + "\\indexCut\\";
     }
 
     public void ClearData()

@@ -142,9 +142,7 @@ public class KinectDepthMeshViewer : MonoBehaviour
             {
                 for (int x = 0; x < depthWidth; x++)
                 {
-                    int x_p = x;
-                    int y_p = y;
-                    int idx = y_p * depthWidth + x_p;
+                    int idx = y * depthWidth + x;
                     float targetZ = GetAvg(depthData, x, y);
                     vertices[idx] = DepthMapCamManager.RayToVector3(camRays[idx], targetZ);
 

@@ -130,9 +130,7 @@ public class KinectPointCloudView : MonoBehaviour
             {
                 for (int x = 0; x < depthWidth; ++x)
                 {
-                    int drawX = x;
-                    int drawY = y;
-                    int currentIndex = drawY * depthWidth + drawX;
+                    int currentIndex = y * depthWidth + x;
                     float depth = GetAvg(depthData, x, y);
 
                     vertices[currentIndex] = DepthMapCamManager.RayToVector3(camRays[currentIndex], depth);
@@ -171,7 +169,7 @@ public class KinectPointCloudView : MonoBehaviour
                 }
                 else
                 {
-                    Avg += (float)(depthData[index]);
+                    Avg += depthData[index];
                 }
 
             }

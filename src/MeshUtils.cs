@@ -318,9 +318,9 @@ public class MeshUtils : MonoBehaviour
                     y += av[i].y;
                     z += av[i].z;
                 }
-                fv[id].x = x / (float)av.Count;
-                fv[id].y = y / (float)av.Count;
-                fv[id].z = z / (float)av.Count;
+                fv[id].x = x / av.Count;
+                fv[id].y = y / av.Count;
+                fv[id].z = z / av.Count;
             }
         }
         return fv;

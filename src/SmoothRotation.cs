@@ -34,7 +34,6 @@ public class SmoothRotation : MonoBehaviour
     private bool isRotating = false;
     void Start()
     {
-        Vector3 eulerAngles = transform.localEulerAngles;
     }
 
   

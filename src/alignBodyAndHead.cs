@@ -11,8 +11,6 @@ public class alignBodyAndHead : MonoBehaviour {
     Vector3 target_head;
     // Use this for initialization
     void Start() {
-        Vector3 standardPoint = new Vector3(0, 0, 0);
-        GameObject hip = GameObject.Find("Hips");
         GameObject body = GameObject.Find("male_bs_all");
         GameObject target = GameObject.Find("target");
         body_head = getbodyHead(body);
