@@ -70,8 +70,8 @@ public class DepthMapCamManager : MonoBehaviour {
         float cx = m[0, 2];
         float cy = m[1, 2];
 
-        float fov_x = 2 * (180.0f / Mathf.PI) * Mathf.Atan2(cx, fx);
-        float fov_y = 2 * (180.0f / Mathf.PI) * Mathf.Atan2(cy, fy);
+        float fov_x = 2 * Mathf.Rad2Deg * Mathf.Atan2(cx, fx);
+        float fov_y = 2 * Mathf.Rad2Deg * Mathf.Atan2(cy, fy);
 
         Matrix4x4 new_matrix = Matrix4x4.Perspective(fov_y, cx/cy, 0.1f, 1000.0f);
 

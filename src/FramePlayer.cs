@@ -110,7 +110,7 @@ public class FramePlayer : MonoBehaviour
         Toggle_Model.onValueChanged.AddListener(Action_ShowModel);
         Toggle_Skeleton.onValueChanged.AddListener(Action_ShowSkeleton);
         // set the first value of dropdown menu
-        Dropdown_CurFolder.value = 2;
+        Dropdown_CurFolder.value = (int)FolderType.ModelFolderNoTexture;
         int dropIndex = Dropdown_CurFolder.value;
         string name = Dropdown_CurFolder.options[dropIndex].text;
         Dropdown_CurFolder.GetComponentInChildren<Text>().text = name;

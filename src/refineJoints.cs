@@ -44,7 +44,7 @@ public class refineJoints : MonoBehaviour
             minZ = 0;
             maxZ = 4.0f;
             joints = new Vector3[18];
-            standardJoints = new Vector3[22];
+            standardJoints = new Vector3[jointCount];
             print(filePath.depthPath);
             joints = loadRawJoints(filePath.rawJointsPath);
             float[,] depthMap = ViDepthMapViewer.LoadViDepth(filePath.depthPath);
@@ -260,7 +260,7 @@ public class refineJoints : MonoBehaviour
     public void Write(string path) {
         System.IO.FileStream f2 = new FileStream(path, FileMode.Create);
         StreamWriter sw1 = new StreamWriter(f2);
-        for (int i = 0; i < 22; i++) {
+        for (int i = 0; i < jointCount; i++) {
             sw1.Write(string.Format("{0} {1} {2}\n", standardJoints[i].x, standardJoints[i].y, standardJoints[i].z));
         }
         sw1.Flush();
@@ -295,7 +295,7 @@ public class refineJoints : MonoBehaviour
     /// that exceed 0.00001 are averaged; the result is 0 if none qualify.
     /// </summary>
     private float getZFromDepth(float[,] depthMap, int t) {//depthMap为原始数据  
-        int jointY = 480 - (int)joints[t].y - 1;
+        int jointY = DepthMapCamManager.ViDepthWidth - (int)joints[t].y - 1;
         int jointX = (int)joints[t].x;
         int length1 = depthMap.GetLength(0);
         int length2 = depthMap.GetLength(1);
@@ -322,7 +322,7 @@ public class refineJoints : MonoBehaviour
     /// </summary>
     private float getZFromMesh(float[,] depthMap, int t, int r)
     { //depthMap为原始数据  
-        int jointY = 480 - (int)joints[t].y - 1;
+        int jointY = DepthMapCamManager.ViDepthWidth - (int)joints[t].y - 1;
         int jointX = (int)joints[t].x;
         int length1 = depthMap.GetLength(0);
         int length2 = depthMap.GetLength(1);
@@ -356,7 +356,7 @@ public class refineJoints : MonoBehaviour
     /// </summary>
     private float getZFromRay(float[,] depthMap, int t)
     {//depthMap为原始数据  
-        int jointY = 480 - (int)joints[t].y - 1;
+        int jointY = DepthMapCamManager.ViDepthWidth - (int)joints[t].y - 1;
         int jointX = (int)joints[t].x;
         int length1 = depthMap.GetLength(0);
         int length2 = depthMap.GetLength(1);
