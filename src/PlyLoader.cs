@@ -603,11 +603,11 @@ public class PlyLoader : MonoBehaviour
         int index2 = 0;
 
         // Default opaque white, overwritten by every vertex read.
-        const byte _ = 255;
-        byte r = _;
-        byte g = _;
-        byte b = _;
-        byte a = _;
+        const byte full = 255;
+        byte r = full;
+        byte g = full;
+        byte b = full;
+        byte a = full;
 
         Vector3[] vertices = new Vector3[header.vertexCount];
         Color32[] colors = new Color32[header.vertexCount];
