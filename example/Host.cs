@@ -1,4 +1,4 @@
-// The user's part (HOST.md): one command a line, each answered on the output. The frame loop
+// The user's part: one command a line, each answered on the output. The frame loop
 // and the widgets are the engine stand-in's; this only turns lines into what a user does.
 using System;
 using System.Collections;

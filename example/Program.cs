@@ -1,5 +1,5 @@
-// The start: builds the scene, then takes the user's commands from standard input, one a line
-// (HOST.md), until the input ends. The scripts' log goes to the console as well.
+// The start: builds the scene, then takes the user's commands from standard input, one a line,
+// until the input ends. The scripts' log goes to the console as well.
 using System;
 
 public static class Program

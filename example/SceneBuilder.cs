@@ -1,4 +1,4 @@
-// The scene, built in code as the Unity scene would hold it (HOST.md): every component of src/
+// The scene, built in code as the Unity scene would hold it: every component of src/
 // on its object, public fields filled as the Inspector fills them, placeholder art.
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 12-18: the Kinect viewers over a loaded frame, the depth-map and general cameras, the depth/normal render.</summary>
+/// <summary>The Kinect viewers over a loaded frame, the depth-map and general cameras, the depth/normal render.</summary>
 public class KinectCameraTests
 {
     const int W = 512, H = 424;

@@ -7,7 +7,7 @@ using NumericalRecipes;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 26-31: the MATLAB and MeshLab controllers, MeshUtils, RANSAC lines, VectorN, PriorityQueue.</summary>
+/// <summary>The MATLAB and MeshLab controllers, MeshUtils, RANSAC lines, VectorN, PriorityQueue.</summary>
 public class MeshToolTests
 {
     // ------------------------------------------------------------------ outside tools

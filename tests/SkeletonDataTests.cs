@@ -8,7 +8,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Jobs 19, 20 and 23: refine joints, prepare data, align body and head; refineJoints' rules.</summary>
+/// <summary>Refine joints, prepare data, align body and head; refineJoints' rules.</summary>
 public class SkeletonDataTests
 {
     [Fact]

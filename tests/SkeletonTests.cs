@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The hand and SMPL body that follow the frames, the skeleton editor and the repair job.</summary>
+/// <summary>The hand and SMPL body that follow the frames, the skeleton editor and the repair.</summary>
 public class SkeletonTests
 {
     [Fact]
