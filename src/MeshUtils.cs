@@ -11,8 +11,7 @@ public class MeshUtils : MonoBehaviour
     /// </summary>
     public static Mesh GetGlobalMesh(GameObject go)
     {
-        Mesh mesh;
-        mesh = Instantiate<Mesh>(go.GetComponent<MeshFilter>().sharedMesh);  // 实例化mesh
+        Mesh mesh = Instantiate<Mesh>(go.GetComponent<MeshFilter>().sharedMesh);  // 实例化mesh
         Vector3[] vertices = new Vector3[mesh.vertices.Length];
         mesh.vertices.CopyTo(vertices, 0);
         for(int i=0;i<vertices.Length;i++)
